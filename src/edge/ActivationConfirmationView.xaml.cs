@@ -1,0 +1,18 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace edge
+{
+    public partial class ActivationConfirmationView : ContentView
+    {
+        /// <summary>
+        /// View shell whose content comes entirely from its XAML.
+        /// </summary>
+        public ActivationConfirmationView()
+        {
+            InitializeComponent();
+        }
+
+
+    }
+}

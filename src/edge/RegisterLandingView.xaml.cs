@@ -1,0 +1,16 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace edge
+{
+    public partial class RegisterLandingView : ContentView
+    {
+        /// <summary>
+        /// View shell whose content comes entirely from its XAML.
+        /// </summary>
+        public RegisterLandingView()
+        {
+            InitializeComponent();
+        }
+    }
+}

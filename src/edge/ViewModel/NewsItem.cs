@@ -1,0 +1,9 @@
+namespace edge.ViewModel
+{
+	/// <summary>
+	/// Holds no members.
+	/// </summary>
+	class NewsItem
+	{
+	}
+}
