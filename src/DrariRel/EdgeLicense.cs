@@ -11,7 +11,7 @@ namespace DrariRel {
     public sealed class EdgeLicense {
         public const string Website = "https://activation.example";
         public const string PublicKeyXml = "<RSAKeyValue><Modulus>vw3jSlTW13oL6OVG2NxphK86hdEBrWv41IPiSexc0ZoxPS9YJHgNRR9zbITa9FNcf2U75iICNwigJjVtcHxZiKHbBbthEj1ALMSdA0f2nmpRtKJEKvwla49Eu+EFtpSTQiX3UFzPT4yijTZ8bXpPhHY2hGBC1WbpBPPrydBiyWnkcdaXEIOXKzTCnYbRtDgQqjNIDh/gN+tUTzN2CMR8kPi7oWipaf3VPMwhf2SbuiN6ZO10jPtGVcwHQYwhDiqK4rFMcvLhQq8eCmlflh7H/Arp2SrqcysWV8IK3CffMGCxsabkdB+gdmu/0ltj+i1GEe4+nN3Q3g+upFx8VE06tw==</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
-        private readonly string server = Website, publicKey = PublicKeyXml, file;
+        private readonly string server = Environment.GetEnvironmentVariable("EDGE_LICENSE_SERVER") ?? Website, publicKey = PublicKeyXml, file;
         private ActivationState saved; private DateTime lastCheck = DateTime.MinValue;
         /// <summary>
         /// The session id is new for each instance, so heartbeats from one run share the same id.
