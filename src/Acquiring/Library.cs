@@ -41,7 +41,7 @@ namespace Acquiring
         /// them. Throws before touching the port when nCOM or BaudRate is 0. StopBits keeps
         /// whatever value it holds, 0 unless set elsewhere.
         /// </summary>
-        public async Task<DCLink> Init(dynamic input) //МВИ
+        public async Task<object> Init(dynamic input) //МВИ
 		{	
 			// The explicit casts require these members to be present and convertible to long and
 			// string. Otherwise the runtime binder throws before any validation runs.
