@@ -22,12 +22,14 @@ namespace edge
         {
             // The second argument stores DateTime values as ticks.
             conn = new SQLiteConnection(dbPath, true);
+            database = new SQLiteAsyncConnection(dbPath, true);
 
             // CreateTable is idempotent, so reopening an existing file keeps its rows.
             conn.CreateTable<Registration>();
             conn.CreateTable<CowboyProfile>();
             conn.CreateTable<CowboyActions>();
             conn.CreateTable<LoginToken>();
+            conn.CreateTable<AcceptTerms>();
         }
         internal async Task<Registration> LoadRegistrationAsync()
         {
@@ -111,6 +113,11 @@ namespace edge
             return conn.InsertOrReplace(item);
         }
 
+
+        public int DeleteLogin()
+        {
+            return conn.Delete<LoginToken>(1);
+        }
 
         LoginToken mLoginToken = null;
         public LoginToken LoginToken { get => mLoginToken; private set => mLoginToken = value; }

@@ -32,9 +32,17 @@ namespace edge.Controller
 		// This says whether or not terms of use for the application have been accepted.
 		static bool termsAccepted = false;
 
+		// The view stack starts from the login view; logout and popping an empty stack come back
+		// here.
 		internal void InitializeMainPage()
 		{
+			if (this.viewStack == null)
+				this.viewStack = new ViewStack();
+			if (this.viewStack.Top == null)
+				this.viewStack.Push(CreateLoginView());
 		}
+
+		public ViewStack ViewStack { get => this.viewStack; }
 
 		public PrimaryController()
 		{
@@ -617,7 +625,7 @@ namespace edge.Controller
                 }); 
             });
 
-
+			resultsChartView.BindingContext = RatingsChartVM;
 			return resultsChartView;
 	    }
 
@@ -853,6 +861,7 @@ namespace edge.Controller
 			AssociationsView view = new AssociationsView();
 			AssociationsVM viewModel = new AssociationsVM();
 			viewModel.Associations = this.Model.Associations;
+			view.BindingContext = viewModel;
 			return view;
 		}
 

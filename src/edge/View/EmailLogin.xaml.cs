@@ -1,5 +1,6 @@
 using edge.Util;
 using edge.View.Validator;
+using edge.ViewModel;
 using System;
 using Xamarin.Forms;
 
@@ -7,6 +8,11 @@ namespace edge.View
 {
     public partial class EmailLogin : ContentView
     {
+        LoginVM vm;
+
+        public bool PopBackOnSignIn { get; set; } = true;
+        public LoginValidator Validator { get; private set; }
+
         public EmailLogin()
         {
             // Subscribing before InitializeComponent means a binding context set while the XAML
@@ -50,6 +56,12 @@ namespace edge.View
                 emailControl.Placeholder = "";
                 passwordControl.Placeholder = "";
             }
+        }
+
+        // The XAML sets a LoginVM as the binding context; a later one replaces it.
+        void OnBindingContextChanged(object sender, EventArgs e)
+        {
+            vm = BindingContext as LoginVM;
         }
     }
 }

@@ -34,7 +34,7 @@ namespace edge.ViewModel
 		private string universalIDNumber;public	string UniversalIDNumber {	get { return universalIDNumber; }	set { universalIDNumber = value; OnPropertyChanged("UniversalIDNumber");}}	
 		private double numberFontSize;public	double NumberFontSize {	get { return numberFontSize; }	set { numberFontSize = value; OnPropertyChanged("NumberFontSize");}}
 		private ObservableCollection<ComprehensiveResults> myResults;public	ObservableCollection<ComprehensiveResults> MyResults {	get { return myResults; }	set { myResults = value; OnPropertyChanged("MyResults");}}	
-		private View currentView;public	View CurrentView {	get { return currentView; }	set { currentView = value; OnPropertyChanged("CurrentView"); }}
+		private Xamarin.Forms.View currentView;public	Xamarin.Forms.View CurrentView {	get { return currentView; }	set { currentView = value; OnPropertyChanged("CurrentView"); }}
 
 		public SimpleCommand OnViewAssociationsCommand { get; private set; }
 

@@ -11,7 +11,7 @@ namespace XLabs.Forms.Controls
 	/// Converts a string into an ImageSource, trying an embedded resource, then a file, then a URI.
 	/// </summary>
 	public class ImageSourceConverter 
-		: TypeConverter
+		: Xamarin.Forms.TypeConverter
 	{
 		public override bool CanConvertFrom(Type sourceType)
 		{
@@ -29,7 +29,8 @@ namespace XLabs.Forms.Controls
 				var imageValue = value.ToString();
 
 				Uri uri = null;
-				var image = ImageSource.FromResource(imageValue, (Assembly)null);
+				// Xamarin.Forms 5 builds a resource image for any name, so only a resource this assembly holds is taken as one.
+				var image = typeof(ImageSourceConverter).Assembly.GetManifestResourceInfo(imageValue) != null ? ImageSource.FromResource(imageValue, typeof(ImageSourceConverter)) : null;
 				// Relative paths, unparsable strings and file URIs all load as files.
 				if (image == null && (!Uri.TryCreate(imageValue, UriKind.Absolute, out uri) || uri.Scheme == "file"))
 				{

@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace edge.View
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class StatsView : ContentView
+    {
+        public StatsView()
+        {
+            InitializeComponent();
+        }
+    }
+}

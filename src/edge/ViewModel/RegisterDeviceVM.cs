@@ -1,0 +1,7 @@
+namespace edge.ViewModel
+{
+	public class RegisterDeviceVM : BaseModel
+	{
+		public SimpleCommand OnActivateDevice { get; } = new SimpleCommand();
+	}
+}

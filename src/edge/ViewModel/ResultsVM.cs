@@ -1,0 +1,10 @@
+using System.Collections.ObjectModel;
+using edge.Model;
+
+namespace edge.ViewModel
+{
+	public class ResultsVM : BaseModel
+	{
+		public ObservableCollection<ComprehensiveResults> MyResults { get; set; }
+	}
+}
