@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 namespace DrariRel {
   public sealed partial class PlayerApp {
     async Task SignIn() {
-      if (!await RequireActivation(false)) return;
+      if (!await EnsureActive(false)) return;
       string playlistName = C<System.Windows.Controls.TextBox>("PlaylistName").Text.Trim();
       string username = C<System.Windows.Controls.TextBox>("Username").Text.Trim();
       string password = C<System.Windows.Controls.PasswordBox>("Password").Password;
@@ -36,14 +36,14 @@ namespace DrariRel {
       await ShowHome();
       if (notice != null) status.Text = notice;
     }
-    async Task SwitchProfile(string value) {
+    async Task Prepare(string value) {
       if (value != "player") downloadReturn = false;
       pendingSeek = -1; dragging = false; playerOpening = false; playerLoading = libraryLoading = null;
       // Replace the token source so work started under the previous section stops and later
       // requests get a fresh token.
       request.Cancel(); request.Dispose(); request = new System.Threading.CancellationTokenSource();
       if (fullscreen) ToggleFullscreen();
-      await StopAll();
+      await DisposeSlots();
       ResetEpisodeOffer();
       episodeOffer = null;
       ResetLiveBrowser();
@@ -60,17 +60,11 @@ namespace DrariRel {
       if (dialog.ShowDialog(Window) == true) await OpenLocal(dialog.FileName);
     }
     async Task OpenLocal(string file) {
+      // A file: URI is opened as the local path it names.
+      if (Uri.TryCreate(file, UriKind.Absolute, out Uri uri) && uri.IsFile) file = uri.LocalPath;
       // Opening a file before signing in starts a session with no account.
       if (C<System.Windows.Controls.Grid>("Shell").Visibility != System.Windows.Visibility.Visible) { await CloseDownloads(); account = null; BeginSession(); }
       await ShowPlayer(new Entry { Id = file, Name = Path.GetFileNameWithoutExtension(file), Kind = "local", Detail = "LOCAL FILE" });
-    }
-    async Task OpenEntry(Entry entry) {
-      // Entries with a ready download need the offline-downloads license rather than activation;
-      // the check is repeated after the subscription prompt, and returns if it still fails.
-      if (downloads != null && downloads.Ready(entry) != null) { if (!license.CheckOfflineDownloads()) { await RequireDownloadSubscription(); if (!license.CheckOfflineDownloads()) return; } }
-      else { if (!await RequireActivation(false)) return; }
-      if (entry.Kind == "live") await OpenLiveEntry(entry);
-      else { playbackReturn = currentLibrary; await Prepare("player"); await BuildAndPlayPlayer(entry, false); }
     }
   }
 }

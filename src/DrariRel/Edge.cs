@@ -11,7 +11,7 @@ using System.Windows.Shapes;
 namespace DrariRel {
 public sealed partial class PlayerApp {
 
-private async Task SubmitReferralPayout(ReferralSnapshot r, StackPanel body, TextBox field, TextBlock feedback) {
+private async Task SubmitReferralPayout(ReferralRewards r, StackPanel body, TextBox field, TextBlock feedback) {
     try {
         // The request id is kept across failed attempts and cleared only after a valid response,
         // so a retry sends the same id as the attempt before it.
@@ -39,23 +39,6 @@ private async Task SubmitReferralPayout(ReferralSnapshot r, StackPanel body, Tex
         // is shown as network_unavailable.
         feedback.Text = ReferralError(ex is EnrollmentException ? ex.Message : "network_unavailable");
         feedback.Foreground = Brush("#FFB38A");
-    }
-}
-
-private async Task HideStartupAfterIntro() {
-    // The startup screen stays up when the intro reports that it did not finish, or when the app
-    // is already closing.
-    bool finished = await startupIntro.Task;
-    if (finished && !closing) {
-        var startup = C<ContentControl>("Startup");
-        startup.Visibility = Visibility.Collapsed;
-        // Clearing Content as well as collapsing removes the intro's visual tree from the Startup
-        // control.
-        startup.Content = null;
-        if (startupClick != null) {
-            startupClick.Dispose();
-            startupClick = null;
-        }
     }
 }
 }
@@ -271,6 +254,8 @@ public static void Set(Button button, string icon, string label) {
 }
 
 internal sealed class LibraryScreen {
+public LibraryScreen() { }
+public LibraryScreen(string kind) { Kind = kind; }
 public string Kind;
 public string Title;
 public string Subtitle;
@@ -301,6 +286,10 @@ public List<Entry> Items = new List<Entry>();
 public HashSet<string> ClosedGroups = new HashSet<string>();
 public Dictionary<string, int> GroupPages = new Dictionary<string, int>();
 public Dictionary<int, string> Seasons = new Dictionary<int, string>();
+// What the screen was opened from, in the form OpenCategory records; NeedsRefresh marks it for one
+// reload when it is shown again.
+public List<string> Started = new List<string>();
+public bool NeedsRefresh;
 }
 
 public static class Timeline {

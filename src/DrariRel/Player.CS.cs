@@ -23,27 +23,7 @@ using TaskDialogResult = System.Windows.MessageBoxResult;
 namespace DrariRel {
   public sealed partial class PlayerApp {
     #region Commands, source flow and player
-    private async Task Prepare(string value){
-      if(busy)return;
-      try{
-        SavePosition(mainSlot);
-        if(ProviderStudio.IsProviderUri(value))value=await ProviderStudio.GeneratePlayable(value);
-        else if(value.StartsWith("http://",StringComparison.OrdinalIgnoreCase)||value.StartsWith("https://",StringComparison.OrdinalIgnoreCase))return;
-        else if(value.StartsWith("m3u+http://",StringComparison.OrdinalIgnoreCase)||value.StartsWith("m3u+https://",StringComparison.OrdinalIgnoreCase))value=value.Substring(5);
-        if(!Uri.IsWellFormedUriString(value,UriKind.Absolute)){ if(!File.Exists(value))throw new Exception(L("Enter an existing file or an http(s) URL.")); value=new Uri(Path.GetFullPath(value)).AbsoluteUri;}
-        Run(delegate{return OpenLocal(value);});
-      }catch(Exception x){Show(x.Message,"Source");}
-    }
 
-    private async Task OpenFile(){
-      OpenFileDialog dialog=new OpenFileDialog{Title=L("Open"),CheckFileExists=true,Multiselect=false,Filter=L("All files")+"|*.*"};
-      if(dialog.ShowDialog(Window)==true)await OpenLocal(dialog.FileName);
-    }
-    /// <summary>
-    /// The busy flag blocks a second open while this one runs and is cleared in finally, even on
-    /// error.
-    /// </summary>
-    private async Task OpenLocal(string file){if(busy)return;busy=true;try{SavePosition(mainSlot);EnlargeWindowIfCramped();await ShowPlayer(new Entry(Path.GetFileNameWithoutExtension(file),Uri.TryCreate(file,UriKind.Absolute,out Uri u)&&u.IsFile?u.LocalPath:file,"file","",false,""));}catch(Exception x){Show(x.Message,"Open");}finally{busy=false;}}
     private VideoSlot CreateVideo(){
       System.Windows.Forms.Panel surface=new System.Windows.Forms.Panel{BackColor=System.Drawing.Color.FromArgb(15,18,25),Dock=System.Windows.Forms.DockStyle.Fill};
       WindowsFormsHost host=new WindowsFormsHost{Child=surface,FlowDirection=FlowDirection.LeftToRight};
@@ -54,118 +34,7 @@ namespace DrariRel {
     /// The finally block clears the opening flag and recomputes the loading state, even if building
     /// the player throws.
     /// </summary>
-    private async Task ShowPlayer(Entry entry){playerOpening=true;InvalidateMain();UpdatePlayerLoading(true);try{await BuildAndPlayPlayer(entry,false);}finally{playerOpening=false;UpdatePlayerLoading(!string.IsNullOrWhiteSpace(mainSlot==null?null:mainSlot.Entry==null?null:mainSlot.Entry.Url)&&mainSlot.Engine!=null&&(mainSlot.Engine.State==1||mainSlot.Engine.State==2));}}
-    private async Task BuildAndPlayPlayer(Entry entry, bool inlineLive){
-      await StopAll();
-      // The first slot is reused when one exists.
-      if(slots.Count==0)CreateVideo();
-      mainSlot=slots[0];
-      int savedTime=inlineLive?0:saved.Time(entry);
-      SetPrimary(Prepare);
-      Grid grid=new Grid();grid.Children.Add(mainSlot.Host);
-      mainSlot.OverlayHost=new System.Windows.Controls.Grid{Background=(System.Windows.Media.Brush)Brush("#000000"),Visibility=System.Windows.Visibility.Visible};grid.Children.Add(mainSlot.OverlayHost);
-      CreateActivationGate();grid.Children.Add(activationGate);UpdateActivationGate(entry,inlineLive);
-      Border bar=new Border{Background=(System.Windows.Media.Brush)Brush("#0D1118"),BorderBrush=(System.Windows.Media.Brush)Brush("#39475E"),BorderThickness=new Thickness(0,1,0,0),Margin=new Thickness(0),CornerRadius=new CornerRadius(0),HorizontalAlignment=System.Windows.HorizontalAlignment.Stretch,VerticalAlignment=System.Windows.VerticalAlignment.Bottom};
-      StackPanel controls=new StackPanel{Margin=new Thickness(14,10,14,12)};bar.Child=controls;grid.Children.Add(bar);
-      if(inlineLive)bar.Visibility=Visibility.Collapsed;
-      status=Text("",12,"#A0ADBF");controls.Children.Add(status);
-      Grid sliderGrid=new Grid();sliderGrid.ColumnDefinitions.Add(new ColumnDefinition{Width=new GridLength(1,GridUnitType.Star)});sliderGrid.ColumnDefinitions.Add(new ColumnDefinition{Width=new GridLength(70)});
-      seek=new Slider{Minimum=0,Maximum=1000,Value=0,Height=28,IsEnabled=false};System.Windows.Automation.AutomationProperties.SetName(seek,L("Timeline"));Grid.SetColumn(seek,0);sliderGrid.Children.Add(seek);
-      clock=Text("00:00",11,"#F4F8FF");clock.HorizontalAlignment=System.Windows.HorizontalAlignment.Right;Grid.SetColumn(clock,1);sliderGrid.Children.Add(clock);controls.Children.Add(sliderGrid);
-      // While dragging, only the slider and clock move. The engine is sought once, on release.
-      seek.PreviewMouseLeftButtonDown+=delegate(object s,MouseButtonEventArgs e){dragging=true;UpdateSeekPointer(e);};seek.PreviewMouseMove+=delegate(object s,MouseEventArgs e){if(dragging)UpdateSeekPointer(e);};seek.PreviewMouseLeftButtonUp+=delegate(object s,MouseButtonEventArgs e){dragging=false;CommitSeek();};
-      MouseButtonEventHandler preventThumbJump=delegate(object s,MouseButtonEventArgs e){e.Handled=true;};
-      // Marks presses on the thumb as handled so the slider does not jump by a page. The drag is
-      // still tracked by the slider's preview handlers above.
-      Track track=seek.Template.FindName("PART_Track",seek) as Track;if(track!=null&&track.Thumb!=null)track.Thumb.PreviewMouseLeftButtonDown+=preventThumbJump;
-      StackPanel buttons=Row();Icons.Add(buttons,L("Open"),delegate{return OpenFile();});playPause=AddIconButton(buttons,Icons.Play,L("Play (Space)"),delegate{return TogglePause();});seekBack=AddIconButton(buttons,Icons.Back,L("Back 10s"),delegate{Skip(-10000);return StaticTask();});seekForward=AddIconButton(buttons,Icons.Forward,L("Forward 10s"),delegate{Skip(10000);return StaticTask();});Icons.Add(buttons,L("Full screen"),delegate{ToggleFullscreen();return StaticTask();});Icons.Add(buttons,L("Close"),delegate{return ReturnToLibrary();},true);
-      StackPanel audioVolume=CreateVolumeControls(inlineLive);
-      // Adds to the handler set in CreateVolumeControls. It also stores the audio language, except
-      // for inline live playback.
-      volume.ValueChanged+=delegate{saved.Volume=(int)volume.Value;if(!inlineLive)saved.AudioLanguage=MainWindow.AudioLanguage;if(saved.Volume>0)lastAudibleVolume=saved.Volume;muted=false;ApplyVolumes();RefreshMuteButton();};
-      Border audioVolumeShell=CreateVolumeDisclosure(inlineLive,audioVolume);
-      Grid bottomControls=new Grid();Grid leftControls=new Grid();
-      leftControls.ColumnDefinitions.Add(new ColumnDefinition{Width=new GridLength(1,GridUnitType.Star)});leftControls.ColumnDefinitions.Add(new ColumnDefinition{Width=GridLength.Auto});
-      buttons.Margin=new Thickness(0);Grid.SetColumn(buttons,0);leftControls.Children.Add(buttons);
-      Border audioShell=CreateAudioShell(inlineLive);
-      StackPanel audioOptions=new StackPanel();audioShell.Child=audioOptions;
-      Border nowShell=CreateNow(inlineLive);
-      StackPanel now=new StackPanel();nowShell.Child=now;
-      now.Orientation=System.Windows.Controls.Orientation.Horizontal;nowTitle=Text(inlineLive?"LIVE":"00:00",11,"#A0ADBF");nowShell.Margin=new Thickness(0,0,10,0);
-      now.Children.Add(nowTitle);UpdateImmersiveIdleChildren(now);
-      Grid.SetColumn(nowShell,1);leftControls.Children.Add(nowShell);
-      Border network=CreateNetworkIndicator(inlineLive);Grid.SetColumn(network,2);leftControls.Children.Add(network);
-      Grid.SetColumn(leftControls,0);bottomControls.Children.Add(leftControls);
-      audioShell.Visibility=inlineLive?Visibility.Collapsed:Visibility.Visible;
-      Grid.SetColumn(audioShell,1);bottomControls.Children.Add(audioShell);
-      StackPanel right=Row();right.Children.Add(audioVolumeShell);Grid.SetColumn(right,2);bottomControls.Children.Add(right);
-      controls.Children.Add(bottomControls);
-      BuildAudioOptions(audioOptions,entry,inlineLive);
-      Page page=new Page{Title=L("Player"),Background=(System.Windows.Media.Brush)Brush("#000000"),FlowDirection=Window.FlowDirection,Content=grid};
-      page.KeyDown+=new System.Windows.Input.KeyEventHandler(Keys);page.Focusable=true;
-      mainSlot.StackIndex=0;await PlaySlot(mainSlot,entry);
-      // The remembered position is applied after Play starts the engine. Live entries opened
-      // inline always start at 0.
-      mainSlot.Engine.Time=savedTime;
-      SetMainContent(page);
-      page.Focus();
-      // Loading stays shown during promotion and afterwards while the engine is in state 1 or 2 or
-      // absent.
-      playerOpening=true;UpdateImmersiveIdle();UpdatePlayerLoading(true);try{await PromoteIfReady(mainSlot);}finally{playerOpening=false;UpdatePlayerLoading(mainSlot==null||mainSlot.Engine==null||mainSlot.Engine.State==1||mainSlot.Engine.State==2);}
-    }
-    private async Task PlaySlot(VideoSlot slot, Entry entry){
-      slot.Reset();slot.Entry=entry;metricsUrl=entry.Url;
-      Func<string,Task<string>> resolve=ProviderStudio.IsProviderUri(entry.Url)?new Func<string,Task<string>>(ProviderStudio.GeneratePlayable):null;
-      // A local gateway session is opened only for provider URIs or when at least one mapping is
-      // enabled. Otherwise the engine plays the entry URL directly.
-      slot.Session=(resolve!=null||mappings.Any(item=>item.Enabled))?await HttpGateway.Start(entry.Url,resolve):null;
-      slot.Engine=new VlcEngine(slot.Surface,slot.Session==null?entry.Url:slot.Session.StreamUrl,slot.Entry.Kind=="live");
-      // Any engine reaching state 3 or 4 counts as having played, unless it is waiting for a
-      // restart from the beginning. A secondary slot (StackIndex below zero) reaching that state
-      // while more than one slot exists stops the window's timer and closes the window. Otherwise
-      // a 200 ms timer waits until the state leaves 3/4 or six ticks (about 1.2 s) pass, then
-      // promotes the slot.
-      slot.Engine.StateChanged+=delegate{if(closing)return;if(slot.Engine!=null&&(slot.Engine.State==3||slot.Engine.State==4)&&!slot.RestartFromBeginning){slot.WasPlaying=true;slot.Starting=false;if(mainSlot!=null&&slot.StackIndex<0&&slots.Count>1){((DispatcherTimer)Window.Tag).Stop();Window.Tag=null;closing=true;LeaveImmersive();Window.Close();return;}slot.LayoutTimer=new DispatcherTimer{Interval=TimeSpan.FromMilliseconds(200)};int ticks=0;slot.LayoutTimer.Tick+=delegate{ticks++;if(slot.Engine==null||(slot.Engine.State!=3&&slot.Engine.State!=4)||ticks==6){slot.LayoutTimer.Stop();PromoteIfReady(slot);}};slot.LayoutTimer.Start();}};
-      StackPanel transport=new StackPanel{Orientation=System.Windows.Controls.Orientation.Horizontal,Margin=new Thickness(12,8,12,8),Background=(System.Windows.Media.Brush)Brush("#11161F")};
-      Panel.SetZIndex(transport,5);
-      Icons.Add(transport,L("Close player"),delegate{return StopPlayback();});
-      TextBlock transportStatus=Text(entry.Name,13,"#EEF2F8");slot.Status=transportStatus;transportStatus.Margin=new Thickness(8,0,0,0);transport.Children.Add(transportStatus);
-      slot.OverlayHost=new System.Windows.Controls.Grid{Background=(System.Windows.Media.Brush)Brush("#000000"),Visibility=Visibility.Collapsed};
-      Grid container=new Grid();container.Children.Add(slot.Host);slot.OverlayHost.Children.Add(transport);container.Children.Add(slot.OverlayHost);
-      slot.Container=container;slot.PauseButton=AddIconButton(null,Icons.Play,L("Play"),delegate{return TogglePause();});transport.Children.Add(slot.PauseButton);
-      EventHandler fillHandler=delegate{SwapToMain(slot);};
-      slot.Surface.DoubleClick+=fillHandler;slot.Fill=delegate{slot.Surface.DoubleClick-=fillHandler;};
-      await slot.Engine.Play();if(slot.Session!=null)ResizeNetworkWindow();metricsUrl=entry.Url;
-      // A gateway session whose stream URL does not look like a real stream is stopped right after
-      // Play. Provider URIs are exempt because their URL is resolved inside the session.
-      if(slot.Session!=null&&!ProviderStudio.IsProviderUri(entry.Url)&&!LooksLikeRealStream(slot.Session.StreamUrl))slot.Engine.StopAsync();
-      if(mainSlot!=null&&slot.StackIndex<0&&slots.Count==1)
-      {
-        // Yields once so state changes raised during Play can run before the state is checked.
-        await Task.Delay(0);
-        // Re-checks closing and the engine, since the yield above may have let the window close or
-        // the slot reset.
-        if(!closing&&slot.Engine!=null&&(slot.Engine.State==3||slot.Engine.State==4))await PromoteIfReady(slot);
-      }
-    }
-    private async Task StopPlayback(){
-      // A slot marked for restart keeps its remembered position untouched.
-      if(mainSlot!=null&&!mainSlot.RestartFromBeginning)SavePosition(mainSlot);
-      EnlargeWindowIfCramped();
-      // With several slots, only the first is kept and promoted back to main. Audio goes to index
-      // 0, and the library is not shown.
-      if(slots.Count>1){VideoSlot v=slots[0];slots.Clear();slots.Add(v);activeAudio=0;mainSlot=v;mainSlot.StackIndex=-1;await PromoteIfReady(mainSlot);return;}
-      ExitPictureInPicture();NavigateLibrary();await StopAll();
-    }
-    private async Task TogglePause(){
-      if(mainSlot==null||mainSlot.Engine==null)return;
-      // A slot marked for restart is cleared back to a fresh start and its timeline zeroed. It is
-      // then promoted before Play is called, so Play runs on the promoted slot.
-      if(mainSlot.RestartFromBeginning){mainSlot.RestartFromBeginning=false;mainSlot.PendingResume=0;mainSlot.WasPlaying=false;mainSlot.Starting=false;seek.Value=0;await Task.Delay(10).ContinueWith(delegate{if(mainSlot!=null)PromoteIfReady(mainSlot).ContinueWith(delegate{mainSlot.Engine.Play();});});return;}
-      // Within 1.5 s of the end of a non-live item, Play restarts the item instead of resuming.
-      // For example, with Length 600000 any Time from 598500 restarts.
-      if(mainSlot.Engine.State==3)await mainSlot.Engine.Pause();else if(mainSlot.Engine.PlaybackEnded||(mainSlot.Entry!=null&&mainSlot.Entry.Kind!="live"&&mainSlot.Engine.Length>0&&mainSlot.Engine.Time>=mainSlot.Engine.Length-1500))await RestartMain(true);else await mainSlot.Engine.Play();
-    }
+    private async Task ShowPlayer(Entry entry){await Prepare("player");playerOpening=true;UpdatePlayerLoading(true);try{await Play(entry,false);}finally{playerOpening=false;UpdatePlayerLoading(mainSlot!=null&&mainSlot.Engine!=null&&(mainSlot.Engine.State==1||mainSlot.Engine.State==2));}}
     /// <summary>
     /// Maps the pointer to the 0–1000 slider range and previews the matching time in the clock
     /// without seeking.
@@ -210,11 +79,6 @@ namespace DrariRel {
     /// not overwrite its remembered position.
     /// </summary>
     private void SavePosition(VideoSlot slot){if(slot==null||slot.Engine==null||slot.Entry==null||!slot.WasPlaying||slot.RestartFromBeginning)return;long time=slot.Engine.Time,length=slot.Engine.Length;if(time>=0)saved.Remember(slot.Entry,time,length,false);}
-    /// <summary>
-    /// Each slot's position is saved before it stops, while its engine still reports time. The slot
-    /// list is copied because it is cleared afterwards.
-    /// </summary>
-    private async Task StopAll(){await InputAutomation.End();foreach(VideoSlot slot in slots.ToArray()){SavePosition(slot);await slot.Stop(true);}slots.Clear();mainSlot=null;}
     #endregion
     #region Time format, tick, keyboard and tracks
 
@@ -231,7 +95,7 @@ namespace DrariRel {
       if(closing)return;ticks++;
       // Activation and operations are checked every fifth tick, positions are saved every 15th,
       // and full state every 45th.
-      if(ticks%5==0){MonitorActivation();MonitorOperations();}
+      if(ticks%5==0){CheckSubscriptionStatus();WatchReportingLoop();}
       UpdateImmersiveIdle();ApplyVolumes();
       foreach(var slot in slots.ToArray())
       {
@@ -245,8 +109,6 @@ namespace DrariRel {
         // A pending resume is applied only once the engine is seekable and longer than the resume
         // point, then cleared so it runs once.
         if(slot.PendingResume>0&&e.Seekable&&e.Length>slot.PendingResume){e.Time=slot.PendingResume;slot.PendingResume=0;}
-        if(slot.Status!=null)slot.Status.Text=slot.Entry==null?UiText.Get("Choose a channel"):slot.Entry.Name+(state==7?UiText.Get(" · Unavailable"):(state==1||state==2)?UiText.Get(" · Loading"):"");
-        if(slot.PauseButton!=null)Icons.Set(slot.PauseButton,state==3?"pause":"play",UiText.Get(state==3?"Pause":"Play"));
         if(slot==mainSlot&&seek!=null)
         {
           bool seekable=!slot.RestartFromBeginning&&e.Seekable&&e.Length>0;seek.IsEnabled=seekable;seekBack.IsEnabled=seekable;seekForward.IsEnabled=seekable;

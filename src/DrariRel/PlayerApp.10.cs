@@ -16,22 +16,8 @@ namespace DrariRel
 {
     public sealed partial class PlayerApp
     {
-        async Task SelectLanguage(string language)
-        {
-            if (UiText.Language == language) { return; }
-            // The preference is saved before the interface changes, so a failed save leaves the
-            // language unchanged.
-            try { new AppPreferences { Language = language }.Save(preferencesPath); }
-            catch { throw new PlayerException(L("Language preference could not be saved.")); }
-            UiText.SetLanguage(language);
-            ApplyLanguage();
-            UpdateHomeChrome();
-            // The settings view is rebuilt only when the shell is showing, so its text appears in
-            // the new language.
-            if (C<Grid>("Shell").Visibility == Visibility.Visible) { await Settings(); }
-        }
 
-        async Task ShowStoredItemInformation(Entry entry)
+        async Task ShowWorkInformation(Entry entry)
         {
             // Movie information is fetched only when the title is not ready offline, so an offline
             // copy opens without a network call.
@@ -51,7 +37,7 @@ namespace DrariRel
             if (entry.Kind == "movie" || entry.Kind == "episode") { var play = new Button { Content = A("Play", "تشغيل"), Style = (Style)Window.FindResource("Primary"), Margin = new Thickness(0, 20, 0, 0) }; play.Click += async delegate { dialog.Close(); try { await ShowPlayer(entry); } catch (Exception ex) { Report(ex); } }; panel.Children.Add(play); }
             // Yielding after closing lets the dialog's modal loop finish before the download is
             // queued.
-            if (entry.Kind == "movie" || entry.Kind == "episode") { var download = new Button { Content = A("Download to watch offline", "تحميل للمشاهدة دون اتصال"), Margin = new Thickness(0, 20, 0, 0) }; BindDownloadButton(download, entry, false); download.Click += async delegate { dialog.Close(); await Task.Yield(); try { await QueueDownload(entry); } catch (Exception ex) { Report(ex); } }; panel.Children.Add(download); }
+            if (entry.Kind == "movie" || entry.Kind == "episode") { var download = new Button { Content = A("Download to watch offline", "تحميل للمشاهدة دون اتصال"), Margin = new Thickness(0, 20, 0, 0) }; BindDownloadButton(download, entry, false); download.Click += async delegate { dialog.Close(); await Task.Yield(); try { await StartDownload(entry); } catch (Exception ex) { Report(ex); } }; panel.Children.Add(download); }
             var close = new Button { Content = A("Close", "إغلاق"), Margin = new Thickness(0, 24, 0, 0) }; close.Click += delegate { dialog.Close(); }; panel.Children.Add(close);
             dialog.Content = new ScrollViewer { Content = panel, VerticalScrollBarVisibility = ScrollBarVisibility.Auto }; ShowModal(dialog);
             // The library filter is reapplied after the dialog closes, since loading information

@@ -17,7 +17,7 @@ namespace DrariRel
         async Task<bool> EnsureActive(bool force)
         {
             if (await license.Ensure(force)) { return true; }
-            if (slots.Count > 0) { await StopAll(); }
+            if (slots.Count > 0) { await DisposeSlots(); }
             ShowActivation(-1, false);
             return false;
         }
@@ -170,7 +170,7 @@ namespace DrariRel
                 bool active = await license.Ensure(false);
                 if (!active && !waitingActivation)
                 {
-                    if (slots.Count > 0) { await StopAll(); }
+                    if (slots.Count > 0) { await DisposeSlots(); }
                     ShowActivation(-1, false);
                 }
                 else if (
@@ -188,7 +188,7 @@ namespace DrariRel
 
         async Task CompleteSubscription(string message)
         {
-            await ShowActivatedSettings(message);
+            await ExitEnrollment(message);
         }
 
         /// <summary>
@@ -230,54 +230,6 @@ namespace DrariRel
                 || libraryLoading != null && libraryLoading.IsVisible
                     ? Visibility.Collapsed
                     : Visibility.Visible;
-        }
-
-        /// <summary>
-        /// Runs one user action at a time: a second call while busy is dropped, not queued. Each
-        /// start and end bumps busyGeneration, so a delayed banner from an earlier run sees a
-        /// different number and stays hidden.
-        /// </summary>
-        void RunBusy(string key, Func<Task> action)
-        {
-            if (busy) { return; }
-            busyKey = key;
-            busyGeneration += 1;
-            busy = true;
-            SetBusyUiState();
-            Task task;
-            try
-            {
-                task = action();
-            }
-            catch (Exception error)
-            {
-                busy = false;
-                busyKey = "";
-                busyGeneration += 1;
-                SetBusyUiState();
-                Show(UiText.Error(error));
-                return;
-            }
-            // Cover visible user-initiated operations only after a short threshold. Quick actions
-            // remain perfectly still; a background library or channel service elsewhere in the
-            // application stays outside this lock.
-            ScheduleActionLoading(busyGeneration);
-            task.ContinueWith(_ =>
-            {
-                // The continuation can run off the UI thread, so the busy flags and controls are
-                // changed through Dispatch.
-                Dispatch(() =>
-                {
-                    busy = false;
-                    busyKey = "";
-                    busyGeneration += 1;
-                    SetBusyUiState();
-                    // Faulted tasks wrap the error in an AggregateException. The inner error is
-                    // shown when there is one.
-                    if (_.IsFaulted && _.Exception != null) { Show(UiText.Error(_.Exception.InnerException ?? _.Exception)); }
-                    else if (_.IsCanceled) { Show(L("The action was canceled.")); }
-                });
-            });
         }
 
         void Button(Panel parent, string text, RoutedEventHandler click, bool primary)

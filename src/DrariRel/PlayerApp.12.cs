@@ -71,7 +71,7 @@ namespace DrariRel
             try { await ShowPlayer(j.Entry); } catch { downloadReturn=false; throw; }
         }
 
-        sealed class DownloadRow
+        sealed class DownloadRowState
         {
             public bool running;
             public TextBlock label, estimate;

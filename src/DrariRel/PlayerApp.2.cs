@@ -136,8 +136,8 @@ namespace DrariRel
             text.Children.Add(durationText);
             AutomationProperties.SetName(durationText, A("Duration ", "المدة ") + durationLabel);
             // Only movies without a known duration fetch it lazily. The label stays collapsed
-            // until LoadCardDuration fills it in.
-            if (entry.Kind == "movie" && durationLabel.Length == 0) LoadCardDuration(entry, durationText, token);
+            // until LoadMovieDuration fills it in.
+            if (entry.Kind == "movie" && durationLabel.Length == 0) LoadMovieDuration(durationText, entry, token);
             if (asList) Grid.SetColumn(text, 1); else Grid.SetRow(text, 1);
             content.Children.Add(text);
             button.Content = content;
@@ -151,7 +151,7 @@ namespace DrariRel
                 Icons.Set(save, saved.Favorite(entry) ? "saved" : "heart", (saved.Favorite(entry) ? UiText.Get("Remove favorite: ") : UiText.Get("Favorite: ")) + entry.Name);
                 // On the favourites screen the item list is rebuilt from saved favourites, so an
                 // item removed here drops out of the view straight away.
-                if (currentLibrary.Kind == "favorites") { currentLibrary.Items = saved.Favorites.ToList(); ApplyLibraryFilter(); }
+                if (currentLibrary != null && currentLibrary.Kind == "favorites") { currentLibrary.Items = saved.Favorites.ToList(); ApplyLibraryFilter(); }
                 return Task.FromResult(0);
             }, false);
             save.Width = save.Height = 36; save.Padding = new Thickness(6); save.Margin = new Thickness(0, 8, 8, 0);
@@ -172,7 +172,7 @@ namespace DrariRel
             }
             if (entry.Kind == "movie" || entry.Kind == "episode")
             {
-                var download = IconButton("download", A("Download: ", "تحميل: ") + entry.Name, () => QueueDownload(entry), false);
+                var download = IconButton("download", A("Download: ", "تحميل: ") + entry.Name, () => StartDownload(entry), false);
                 download.Width = download.Height = 36; download.Padding = new Thickness(6);
                 download.Margin = new Thickness(0, 8, 92, 0);
                 download.HorizontalAlignment = HorizontalAlignment.Right;
@@ -181,40 +181,8 @@ namespace DrariRel
                 BindDownloadButton(download, entry, true);
                 panel.Children.Add(download);
             }
-            LoadArtwork(artwork, stack, entry, token);
+            ShowArtwork(artwork, stack, entry, token);
             return panel;
-        }
-
-        /// <summary>
-        /// This is async void, so failures cannot reach a caller. Every image insertion is wrapped
-        /// so a bad file or download leaves the placeholder in place.
-        /// </summary>
-        private async void LoadArtwork(Grid host, FrameworkElement placeholder, Entry entry, CancellationToken token)
-        {
-            if (string.IsNullOrEmpty(entry.Logo))
-            {
-                string cached = ArtworkCache.Peek(entry);
-                // Metadata is still coming from a slower source (or the category has no poster at all).
-                if (entry.Kind != "movie" && entry.Kind != "series" &&
-                    !string.IsNullOrEmpty(cached) && File.Exists(cached))
-                    try { host.Children.Insert(0, ArtworkCache.CreateImage(cached)); placeholder.Visibility = Visibility.Collapsed; return; }
-                    catch { }
-                // The await can outlast the card, so the token is checked before touching the tree
-                // again.
-                await ArtworkCache.ResolveAsync(entry, SaveState);
-                if (token.IsCancellationRequested) return;
-                if (ArtworkCache.ApplyFallback(entry))
-                    try { host.Children.Insert(0, ArtworkCache.CreateImage(entry.Logo)); placeholder.Visibility = Visibility.Collapsed; return; }
-                    catch { }
-            }
-            try
-            {
-                // Inserting at index 0 keeps the image beneath the placeholder stack and the
-                // progress track.
-                host.Children.Insert(0, await ArtworkCache.LoadAsync(entry));
-                placeholder.Visibility = Visibility.Collapsed;
-            }
-            catch { }
         }
 
         /// <summary>
@@ -369,22 +337,6 @@ namespace DrariRel
             }
         }
 
-        private async void LoadCardDuration(Entry entry, TextBlock label, CancellationToken token)
-        {
-            // The label can belong to a card that has since been replaced, so the token and the
-            // window ancestry are checked after the await.
-            long seconds = await ArtworkCache.ResolveDurationAsync(entry, SaveState);
-            // Virtualised Movies cards can be replaced while metadata is resolving.
-            // Do not touch a disposed visual tree or resurrect a stale placeholder.
-            if (token.IsCancellationRequested || !label.IsDescendantOf(Window)) return;
-            // A non-positive result means no duration was found, and the label stays collapsed.
-            if (seconds <= 0) return;
-            string text = DurationLabel(entry);
-            if (text.Length == 0) return;
-            label.Text = text; label.Visibility = Visibility.Visible;
-            AutomationProperties.SetName(label, A("Duration ", "المدة ") + text);
-        }
-
         private static string L(string text) { return UiText.Get(text); }
 
         private void InitializeLanguage()
@@ -454,14 +406,20 @@ namespace DrariRel
 
         private async Task ChangeLanguage(string language)
         {
-            UiText.SetLanguage(language);
+            if (UiText.Language == language) { return; }
             // Preferences are reloaded and only Language is changed, so other saved settings are
-            // kept. The choice is written to disk before the UI is rebuilt.
+            // kept. The choice is written to disk before the UI is rebuilt, so a failed save leaves
+            // the language unchanged.
             AppPreferences preferences = AppPreferences.Load(preferencesPath);
             preferences.Language = language;
-            preferences.Save(preferencesPath);
+            try { preferences.Save(preferencesPath); }
+            catch { throw new PlayerException(L("Language preference could not be saved.")); }
+            UiText.SetLanguage(language);
             ApplyLanguage();
-            await RefreshAppTemplates();
+            UpdateHomeChrome();
+            // The settings view is rebuilt only when it is showing, so its text appears in the new
+            // language.
+            if (C<Grid>("Shell").Visibility == Visibility.Visible && section == "settings") { await Settings(); }
         }
     }
 }

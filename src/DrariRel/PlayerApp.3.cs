@@ -39,13 +39,6 @@ static string DisplayExpiration(string value){DateTime parsed;return UiText.IsAr
 /// </summary>
 static string EntryDetail(Entry entry){return entry.Kind=="episode"&&entry.EpisodeNumber>0&&entry.EpisodeNumber!=int.MaxValue?UiText.Format("Season {0} · Episode {1}",entry.SeasonNumber,entry.EpisodeNumber):L(string.IsNullOrEmpty(entry.Detail)?(entry.Kind??"VIDEO").ToUpperInvariant():entry.Detail);}
 bool EpisodeOfferVisible{get{return episodeOffer!=null&&episodeOffer.Visibility==Visibility.Visible;}}
-async Task ResolveEpisodeSequence(Entry entry){
-if(entry==null||entry.Kind!="episode"||account==null)return;
-var sequence=await account.SeriesSequenceAsync(entry);
-// The lookup is awaited, so the user may have moved to another stream by the time it finishes. The
-// sequence is kept only if the main slot still plays this entry's stream.
-if(mainSlot!=null&&mainSlot.Entry!=null&&SameStream(mainSlot.Entry.Stream, entry.Stream)) episodeSequence=sequence;
-}
 void AddEpisodeNavigation(Panel buttons,Entry entry){
 previousEpisodeButton=nextEpisodeButton=null;
 if(entry.Kind!="episode")return;
@@ -99,129 +92,10 @@ static string SeasonLabel(int number,string supplied){
 if(!string.IsNullOrWhiteSpace(supplied)&&!System.Text.RegularExpressions.Regex.IsMatch(supplied,"^(Season|Part)\\s*[-:]?\\s*\\d+$",System.Text.RegularExpressions.RegexOptions.IgnoreCase))return supplied;
 return number==0?A("Specials","حلقات خاصة"):A("Season / Part ","الموسم / الجزء ")+number;
 }
-async Task ShowWorkInformation(Entry entry){
-if(entry.Kind=="episode"){
-if(account!=null)await account.EnrichSeriesAsync(entry);
-var thumb=entry.Thumb;
-if(string.IsNullOrEmpty(thumb)&&account!=null)thumb=entry.Kind=="episode"?await account.SeriesThumbnailAsync(entry):await account.ThumbAsync(entry);
-var meta=new List<string>();
-var rating=StarRatingElement(entry.Rating);
-if(rating!=null)meta.Add(rating);
-if(0<=entry.ReleaseYear&&entry.ReleaseYear<=99)meta.Add(UiText.Number(2000+entry.ReleaseYear));
-var length=DurationLabel(entry);if(length.Length>0)meta.Add(length);
-var synopsis=entry.Plot.Length==0?A("No description is available for this work.","لا يتوفر وصف لهذا العمل."):UiText.Localize(entry.Plot);
-Section(A("Series information","معلومات المسلسل"),LocalizedName(entry),string.IsNullOrEmpty(thumb)?null:thumb,synopsis,meta);return;
-}
-var entries=new List<Entry>();entries.Add(null);
-if(account!=null)await account.LoadSeriesHierarchyAsync(entry,entries);
-// entries[0] is a null placeholder, so hierarchy results start at index 1. A row with the same
-// stream is preferred; otherwise season 0 with episode int.MaxValue marks a series container and
-// yields no selection.
-Entry selected=entries.Skip(1).FirstOrDefault(candidate=>candidate.Stream==entry.Stream)??(entry.SeasonNumber==0&&entry.EpisodeNumber==int.MaxValue?null:entry);
-if(selected==null&&!string.IsNullOrEmpty(entry.Extension)){selected=new Entry{Name=entry.Name,Stream=entry.Stream,Group=entry.Group,Kind=entry.Kind,Extension=entry.Extension,Thumb=entry.Thumb,EpisodeNumber=entry.EpisodeNumber,SeasonNumber=entry.SeasonNumber,DurationSeconds=entry.DurationSeconds,Plot=entry.Plot,DetailLoaded=entry.DetailLoaded,Detail=entry.Detail,ReleaseYear=entry.ReleaseYear,Rating=entry.Rating};entries.Add(selected);}
-if(selected==null&&entry.SeasonNumber==0&&entry.EpisodeNumber==int.MaxValue)return;
-// A selected item is forced to be an episode numbered from 1. int.MaxValue (no number) becomes
-// episode 1, and season 0 or below becomes season 1.
-if(selected!=null){selected.Kind="episode";selected.EpisodeNumber=entry.EpisodeNumber==int.MaxValue?1:Math.Max(entry.EpisodeNumber,1);selected.SeasonNumber=Math.Max(entry.SeasonNumber,1);}
-var thumbSource=selected==null?null:selected.Thumb;
-if(string.IsNullOrEmpty(thumbSource)&&account!=null)thumbSource=entry.Kind=="episode"?await account.SeriesThumbnailAsync(entry):await account.ThumbAsync(entry);
-Entry target=selected??entries.Skip(1).FirstOrDefault();
-string description=string.IsNullOrWhiteSpace(target==null?"":target.Plot)?A("No description is available for this Series.","لا يتوفر وصف لهذا المسلسل."):UiText.Localize(target.Plot);
-// Single means the hierarchy returned exactly one item besides the null placeholder and the entry
-// is a numbered episode without an extension. Then a Play button replaces the season list.
-bool single=selected!=null&&entries.Count==2&&string.IsNullOrEmpty(entry.Extension)&&entry.EpisodeNumber!=int.MaxValue&&entry.SeasonNumber!=0;
-var content=new StackPanel{HorizontalAlignment=HorizontalAlignment.Center,VerticalAlignment=VerticalAlignment.Center,FlowDirection=Window.FlowDirection,Width=Math.Min(1180,Math.Max(560,Window.ActualWidth-48))};
-var hero=new Grid{Height=260,Margin=new Thickness(0,0,0,22)};hero.ColumnDefinitions.Add(new ColumnDefinition{Width=new GridLength(230)});hero.ColumnDefinitions.Add(new ColumnDefinition{Width=new GridLength(18)});hero.ColumnDefinitions.Add(new ColumnDefinition{Width=new GridLength(1,GridUnitType.Star)});
-var poster=EntryPosterVisual(thumbSource,null,9);IsPoster(poster);poster.Width=230;poster.Height=260;content.DataContext=target;content.SetValue(System.Windows.Automation.AutomationProperties.NameProperty,LocalizedName(target));
-hero.Children.Add(poster);
-var summary=new StackPanel{VerticalAlignment=VerticalAlignment.Center};Grid.SetColumn(summary,2);
-var badges=new List<Border>();
-var duration=DurationLabel(entry);if(duration.Length>0)badges.Add(LibraryBadge(duration,"3A4458DD","DDE4EF"));
-// Badges are laid out in horizontal rows of at most three.
-for(int i=0;i<badges.Count;i+=3){var row=new StackPanel{Orientation=Orientation.Horizontal};for(int j=i;j<Math.Min(i+3,badges.Count);j++)row.Children.Add(badges[j]);summary.Children.Add(row);}
-hero.Children.Add(summary);content.Children.Add(hero);AddInformationSection(content,A("Description","الوصف"),description,false,null,null);
-var choices=new StackPanel();
-if(!single){
- var seasons=new StackPanel();
- // The null placeholder must be removed before the list becomes an EpisodeSequence and before the
- // season queries below, which read candidate.Kind without a null check.
- entries.Remove(null);
- episodeSequence=new EpisodeSequence(entries);
- // Seasons at 0 or below are grouped with season 1, matching the clamp applied to the selected
- // entry.
- foreach(int season in entries.Where(candidate=>candidate.Kind=="episode").Select(candidate=>Math.Max(candidate.SeasonNumber,1)).Distinct()){
-  var button=Button(SeasonLabel(season,entries.First(candidate=>candidate.Kind=="episode"&&Math.Max(candidate.SeasonNumber,1)==season).Group),()=>{
-   var panel=new StackPanel();
-   foreach(var episode in entries.Where(candidate=>candidate.Kind=="episode"&&Math.Max(candidate.SeasonNumber,1)==season).OrderByDescending(candidate=>candidate.EpisodeNumber)){
-    // An unnumbered episode (int.MaxValue) is shown as one past the highest numbered episode in
-    // its season, or 1 if there are none. For example, episodes 1, 2 and 5 give 6.
-    string episodeNumber=(episode.EpisodeNumber==int.MaxValue?entries.Where(candidate=>candidate.SeasonNumber==episode.SeasonNumber&&candidate.EpisodeNumber!=int.MaxValue).Select(candidate=>candidate.EpisodeNumber).DefaultIfEmpty(0).Max()+1:episode.EpisodeNumber).ToString();int number=0;
-    string label=int.TryParse(episodeNumber,out number)?A("Episode ","الحلقة ")+number+" — "+episode.Name:episode.Name;
-    var row=Button(label,()=>ShowWorkInformation(episode),false);row.Style=(Style)Window.FindResource("Row");row.HorizontalContentAlignment=HorizontalAlignment.Left;SetStaticName(row,label);panel.Children.Add(row);
-   }
-   choices.Children.Clear();
-   var back=Button(A("Back to seasons","العودة إلى المواسم"),()=>ShowWorkInformation(entries.First(candidate=>candidate!=null&&candidate.Kind!="episode")),false);back.Style=(Style)Window.FindResource("Row");back.HorizontalContentAlignment=HorizontalAlignment.Left;SetStaticName(back,A("Back to seasons","العودة إلى المواسم"));choices.Children.Add(back);choices.Children.Add(panel);
-   if(choices.Children.Count>0&&choices.Children[0] is DependencyObject)choices.Children.OfType<System.Windows.Controls.Control>().FirstOrDefault()?.Focus();
-   return Task.FromResult(0);
-  },false);
-  button.Style=(Style)Window.FindResource("Row");button.HorizontalContentAlignment=HorizontalAlignment.Left;SetStaticName(button,SeasonLabel(season,entries.First(candidate=>candidate.Kind=="episode"&&Math.Max(candidate.SeasonNumber,1)==season).Group));seasons.Children.Add(button);
- }
- choices.Children.Add(seasons);content.Children.Add(choices);
-}
-var actions=Row();actions.Margin=new Thickness(0,22,0,0);
-if(target!=null){
- if(single)actions.Children.Add(Button(L("Play"),()=>PlaySlot(mainSlot,target),true));
- if(!single&&episodeSequence!=null&&episodeSequence.Count>0){
-  // Continue resumes after the most recent progress for this account. With no account the key is
-  // an empty string. Otherwise playback starts from the first entry.
-  var continueWatching=episodeSequence.AfterLast(progress.RecentFor(account==null?"":account.Id));
-  var firstLabel=continueWatching!=null?L("Continue"):L("Play first");
-  var firstTarget=continueWatching??episodeSequence.Entries.First();
-
-  if(!single) actions.Children.Add(Button(firstLabel,()=>PlayEpisode(firstTarget),true));
-  actions.Children.Add(Button(A("Play last","تشغيل الأخيرة"),()=>PlayEpisode(episodeSequence.Entries.Last()),false));
- }
- actions.Children.Add(Button(L("Play on above"),()=>PlaySlot(0,target),false));actions.Children.Add(Button(L("Play on below"),()=>PlaySlot(1,target),false));
-}
-actions.Children.Add(Button(A("Close","إغلاق"),CloseWorkInformation,false));
-content.Children.Add(actions);
-if(fullscreen){informationSurface.Background=WindowsBlack;informationOverlay.Background=WindowsBlack;videoHost.Visibility=Visibility.Collapsed;}procedure.Visibility=Visibility.Collapsed;informationScroll.Content=content;informationScroll.VerticalAlignment=VerticalAlignment.Top;informationScroll.Padding=new Thickness(0,0,0,0);RefreshInformationContentLayout();informationOverlay.Visibility=Visibility.Visible;
-if(single)actions.Children[0].Focus();
-else if(entry.Stream==target.Stream&&entry.Group==target.Group&&entry.Kind==target.Kind&&episodeSequence!=null&&episodeSequence.Last!=null)actions.Children.OfType<Button>().First(button=>button.Content.ToString()==SeasonLabel(Math.Max(episodeSequence.Last.SeasonNumber,1),episodeSequence.Last.Group)).Focus();
-else content.Children.OfType<StackPanel>().Where(panel=>panel!=content).SelectMany(panel=>panel.Children.OfType<Button>()).FirstOrDefault()?.Focus();
-}
-void MonitorOperations(){
-// Polls every 1.5 s on a background task but touches UI state only through the dispatcher. The
-// loop stops once dispatcher shutdown begins.
-Task.Run(async()=>{while(!Window.Dispatcher.HasShutdownStarted){await Task.Delay(1500);await Window.Dispatcher.InvokeAsync(delegate{
-if(refreshButton!=null)refreshButton.IsEnabled=account!=null;
-foreach(var job in downloads.Values.ToArray()){
-bool running=track.DownloadRunning(job.Id)||job.State=="Stopping";
-// Only finished or idle jobs are removed. Active states, and queued jobs the tracker still reports
-// as running, are skipped.
-if(job.State=="Preparing"||job.State=="Downloading"||job.State=="Stopping"||(job.State=="Queued"&&!running))continue;
-var rows=downloadList.ItemsSource as List<object>;
-for(int i=rows==null?-1:rows.Count-1;i>=0;i--){
- var section=rows[i] as Section;
- // A job occupies two consecutive rows, its Section header and its row menu, and both are removed
- // together. Scanning backwards keeps the indexes valid after RemoveRange.
- if(section!=null&&Object.ReferenceEquals(section.Header,job)&&i+1<rows.Count&&Object.ReferenceEquals(rows[i+1],RowMenu(job.Id))){rows.RemoveRange(i,2);break;}
-}
-// Resetting ItemsSource to null forces the list to rebind, because the same List instance was
-// changed in place.
-downloadList.ItemsSource=null;downloadList.ItemsSource=rows;
-}
-});}});}
 static string A(string en,string ar){return UiText.IsArabic?ar:en;}
 void InitializeActivation(string[] args){license=new EdgeLicense(dataDirectory);enrollmentDraft=license.Draft??new EnrollmentDraft{ContactKind="whatsapp",Plan="year"};Uri link;string deepLink=ValueArg(args,"--url");if(deepLink!=null&&Uri.TryCreate(deepLink,UriKind.Absolute,out link)&&link.Scheme=="edgeplayer"&&link.Host=="subscribe"){launchSubscription=true;foreach(string parameter in link.Query.TrimStart('?').Split('&')){string[] pair=parameter.Split(new[]{'='},2);if(pair.Length!=2)continue;string value=Uri.UnescapeDataString(pair[1]);if(pair[0]=="plan"&&(value=="year"||value=="two_years"||value=="lifetime"))enrollmentDraft.Plan=value;if(pair[0]=="ref"&&Regex.IsMatch(value,"^[A-Za-z0-9_-]{1,20}$"))enrollmentDraft.Referral=value;}}}
-async Task<bool> RequireActivation(bool force=false){var result=await license.ValidateAsync(force);if(result.Active)return true;ShowActivation();return false;}
 void HideActivation(){if(activationGate!=null)activationGate.Visibility=Visibility.Collapsed;C<Grid>("Login").IsEnabled=true;C<Grid>("Shell").IsEnabled=true;}
 void EnterIptvSetup(string message){HideActivation();C<Grid>("Shell").Visibility=Visibility.Collapsed;C<Grid>("Login").Visibility=Visibility.Visible;C<TextBlock>("LoginStatus").Text=message;C<TextBlock>("LoginStatus").Foreground=Brush("#72C9B4");}
-/// <summary>
-/// The expected wait is 14 minutes when one device is allowed and 7 otherwise. An enrollment is
-/// submitted only after a 2xx validation and only if none was sent before.
-/// </summary>
-async Task CompleteSubscription(string message){try{var result=await license.ValidateAsync(true);if(result.Active){HideActivation();new Toast(this,LibraryView,message??L("Premium is active on this Windows PC."),6000).Show();return;}int estimate=license.MaximumDevices==1?14:7;ShowActivation(2,false);activationMessage.Text=string.Format(A("The subscription is paid. A code has been emailed to this address to authorize this Windows PC (one of {0}). A Telegram copy was also sent when relay settings are configured.","تم الدفع. تم إرسال رمز إلى هذا العنوان لربط كمبيوتر ويندوز هذا (واحد من {0} أجهزة). كما تم إرسال نسخة تيليجرام عند ضبط الإعدادات.")+"\n"+A("Keep this device and network connected until the code arrives; this can take up to {1} minutes. Then choose Add device request.","أبقِ الجهاز والشبكة متصلين حتى يصل الرمز؛ قد يستغرق ذلك حتى {1} دقيقة. ثم اختر إرسال طلب جهاز.")+"\n"+A("Do not enter the activation token again unless the activation screen asks for it.","لا تدخل رمز التفعيل مرة أخرى إلا إذا طلبته شاشة التفعيل."),license.MaximumDevices,estimate);if(200<=result.StatusCode&&result.StatusCode<300&&!license.HasSubmittedRequest)await SubmitEnrollment();}catch(Exception failure){ShowActivation(2,false);activationMessage.Text=failure.Message;}}
 string PlanText(string plan){return plan=="lifetime"?A("Lifetime · $20","مدى العمر · 20 دولار"):plan=="two_years"?A("Two years · $10","سنتان · 10 دولارات"):A("One year · $6","سنة · 6 دولارات");}
 Button WizardButton(string label,Func<Task> action,bool primary=false){var button=Button(label,()=>Run(action),primary);button.Margin=new Thickness(0,6,0,0);return button;}
 TextBox FormField(StackPanel stack,string label,string value,int max=180){var text=Text(label,12,"#A0ADBF");text.Margin=new Thickness(0,5,0,5);stack.Children.Add(text);var box=new TextBox{Text=value??"",MaxLength=max,FontSize=13,MinHeight=38,VerticalContentAlignment=VerticalAlignment.Center};AutomationProperties.SetName(box,label);stack.Children.Add(box);return box;}
@@ -233,11 +107,6 @@ Grid FormRow(params FrameworkElement[] children){var grid=new Grid{Margin=new Th
 /// </summary>
 void CaptureEnrollment(){if(enrollmentStep!=0)return;if(enrollmentName!=null)enrollmentDraft.Name=enrollmentName.Text;if(enrollmentContact!=null)enrollmentDraft.Contact=enrollmentContact.Text;if(enrollmentMethod!=null)enrollmentDraft.ContactKind=enrollmentMethod.SelectedIndex==1?"email":"whatsapp";if(enrollmentCountry!=null&&enrollmentCountry.SelectedItem is CountryChoice)enrollmentDraft.Country=((CountryChoice)enrollmentCountry.SelectedItem).code;if(enrollmentReferral!=null)enrollmentDraft.Referral=enrollmentReferral.Text;if(enrollmentConsent!=null)enrollmentDraft.Consent=enrollmentConsent.IsChecked==true;license.SaveDraft(enrollmentDraft);}
 /// <summary>
-/// A 404 or 502 from checkout first tries to sync an existing binding. If that succeeds, no message
-/// is appended.
-/// </summary>
-async void LoadCheckoutConfig(){var info=await license.CheckoutAsync();if((info.StatusCode==404||info.StatusCode==502)&&await license.SyncExistingBindingAsync())return;if(info.Message!=null&&activationMessage!=null)activationMessage.Text=activationMessage.Text+(activationMessage.Text.Length==0?"":"\n")+info.Message;}
-/// <summary>
 /// The return target is recorded only when the gate first opens, so re-rendering steps keeps the
 /// original value. With no explicit step, a deep link goes to the form and an earlier request goes
 /// to status step 2.
@@ -245,7 +114,7 @@ async void LoadCheckoutConfig(){var info=await license.CheckoutAsync();if((info.
 void ShowActivation(int step=-1,bool fromSettings=false){if((activationGate==null||activationGate.Visibility!=Visibility.Visible)){activationReturnToSettings=fromSettings||C<Grid>("Shell").Visibility==Visibility.Visible;}if(fullscreen)ExitImmersive();enrollmentStep=step>=0?step:launchSubscription?0:license.HasSubmittedRequest?2:0;launchSubscription=false;if(activationGate==null){activationGate=new Grid{Background=Brush("#0D1118")}; KeyboardNavigation.SetTabNavigation(activationGate,KeyboardNavigationMode.Cycle);((Grid)Window.Content).Children.Add(activationGate);}C<Grid>("Login").IsEnabled=false;C<Grid>("Shell").IsEnabled=false;activationGate.Children.Clear();activationGate.Visibility=Visibility.Visible;var scroller=new ScrollViewer{VerticalScrollBarVisibility=ScrollBarVisibility.Auto,HorizontalScrollBarVisibility=ScrollBarVisibility.Disabled};var panel=new StackPanel{MaxWidth=900,Margin=new Thickness(24,20,24,24),HorizontalAlignment=HorizontalAlignment.Stretch};scroller.HorizontalContentAlignment=HorizontalAlignment.Stretch;scroller.Content=panel;activationGate.Children.Add(scroller);var top=new DockPanel();
 // The language toggle rebuilds the gate at the same step so the current wizard position survives
 // the switch.
-var language=WizardButton(UiText.IsArabic?"English":"العربية",async()=>{Window.Resources[typeof(UiText)]=new UiText(UiText.IsArabic?"en":"ar");await SettingsStore.SetLanguageAsync(dataDirectory,UiText.IsArabic?"ar":"en");Window.FlowDirection=UiText.IsArabic?FlowDirection.RightToLeft:FlowDirection.LeftToRight;ShowActivation(enrollmentStep,activationReturnToSettings);},false);language.Margin=new Thickness(0);DockPanel.SetDock(language,Dock.Right);top.Children.Add(language);if(enrollmentStep>0||license.Active){var back=IconButton("back",A("Back","رجوع"),()=>{if(enrollmentStep==4)ShowActivation(2,true);else if(license.Active)HideActivation();else ShowActivation(0,false);return Task.FromResult(0);},false);DockPanel.SetDock(back,Dock.Left);top.Children.Add(back);}
- top.Children.Add(new Image{Source=LoadBrandImage("BrandWordmark.png"),Width=112,Height=42,HorizontalAlignment=HorizontalAlignment.Center,FlowDirection=FlowDirection.LeftToRight});panel.Children.Add(top);activationMessage=Text("",13,"#FFB38A");if(enrollmentStep==0)RenderEnrollment(panel);else if(enrollmentStep==3)RenderCode(panel);else if(enrollmentStep==4)RenderReferralCenter(panel);else RenderRequestStatus(panel);activationMessage.Margin=new Thickness(0,8,0,0);panel.Children.Add(activationMessage);}
+var language=WizardButton(UiText.IsArabic?"English":"العربية",ChangeLanguageFromActivation,false);language.Margin=new Thickness(0);DockPanel.SetDock(language,Dock.Right);top.Children.Add(language);if(enrollmentStep>0||license.Active){var back=IconButton("back",A("Back","رجوع"),()=>{if(enrollmentStep==4)ShowActivation(2,true);else if(license.Active)HideActivation();else ShowActivation(0,false);return Task.FromResult(0);},false);DockPanel.SetDock(back,Dock.Left);top.Children.Add(back);}
+ top.Children.Add(new Image{Source=LoadBrandImage("BrandWordmark.png"),Width=112,Height=42,HorizontalAlignment=HorizontalAlignment.Center,FlowDirection=FlowDirection.LeftToRight});panel.Children.Add(top);activationMessage=Text("",13,"#FFB38A");if(enrollmentStep==0)RenderEnrollment(panel);else if(enrollmentStep==3)RenderCode(panel);else if(enrollmentStep==4)RenderReferralCenter(panel);else SubscriptionCenter(panel);activationMessage.Margin=new Thickness(0,8,0,0);panel.Children.Add(activationMessage);}
 
 }}

@@ -240,7 +240,7 @@ public sealed partial class PlayerApp {
     }
 
     async void CacheDownloadPoster(DownloadStore target, string id, string url) {
-        var file = await Snapshots.SaveAsync(Path.Combine(dataDirectory, "posters", id), url);
+        var file = await SavePoster(Path.Combine(dataDirectory, "posters", id), url);
         // A null file means the poster could not be saved; the job then keeps the icon fallback
         // from DownloadPoster.
         if(file == null || closing) return;
@@ -269,7 +269,7 @@ public sealed partial class PlayerApp {
         return new Viewbox { Width=38, Height=height, Child=Icons.Make(job.Entry.Kind=="movie"?"film":"series","#81B9A8"), Stretch=Stretch.Uniform, Margin=new Thickness(0,0,0,10) };
     }
 
-    async Task CloseDownloads() {
+    bool ConfirmClose() {
         var target = downloads;
         if(target != null) {
             // Running or queued jobs get a stronger warning; otherwise a prompt appears only when
@@ -277,13 +277,13 @@ public sealed partial class PlayerApp {
             bool active = target.Snapshot().Any(j => j.Status == "downloading" || j.Status == "queued");
             if(active) {
                 var answer = MessageBox.Show(Window, A("A download is still running. Downloaded files and progress stay on this device and can be resumed with this subscription. Close Edge?","لا يزال تنزيل قيد العمل. ستبقى الملفات والتقدم محفوظة في هذا الجهاز ويمكن استكمالها باشتراكك الحالي. هل تريد إغلاق Edge؟"), BrandName, MessageBoxButton.OKCancel, MessageBoxImage.Question);
-                if(answer != MessageBoxResult.OK) return;
+                if(answer != MessageBoxResult.OK) return false;
             } else if(target.Snapshot().Count > 0) {
                 var answer = MessageBox.Show(Window, A("Your downloaded files remain on this device and can be opened the next time Edge starts. Close Edge now?","ستبقى ملفاتك المحفوظة في هذا الجهاز ويمكن فتحها عند تشغيل Edge مرة أخرى. هل تريد الإغلاق الآن؟"), BrandName, MessageBoxButton.OKCancel, MessageBoxImage.Question);
-                if(answer != MessageBoxResult.OK) return;
+                if(answer != MessageBoxResult.OK) return false;
             }
         }
-        Window.Close();
+        return true;
     }
 
     Window DownloadRemovalDialog(DownloadJob job) {
@@ -342,39 +342,6 @@ public sealed partial class PlayerApp {
         header.MouseLeftButtonDown += delegate(object s,MouseButtonEventArgs e){ if(e.OriginalSource is TextBlock || e.OriginalSource==header) { dialog.DragMove(); e.Handled=true; } };
         dialog.Loaded += delegate { cancel.Focus(); };
         return dialog;
-    }
-
-    async Task QueueDownload(Entry e) {
-        if(!await RequireDownloadSubscription()) return;
-        var target = downloads;
-        if(target == null) { MessageBox.Show(Window,downloadStorageError ?? A("Download storage is unavailable.","مساحة التنزيل غير متاحة."),BrandName,MessageBoxButton.OK,MessageBoxImage.Warning); return; }
-        var job = target.Queue(e);
-        // Counted after queuing, so a value of 1 means this job is the only active one.
-        int queued = target.Snapshot().Count(existing => existing.Status == "queued" || existing.Status == "downloading");
-        DownloadNotice(A("Download queued","أُضيف التنزيل للطابور"), e.Name + " — " + (queued == 1 ? A("It will start next.","سيبدأ قريبًا.") : A("It will start when the current download finishes.","سيبدأ عند انتهاء التنزيل الجاري.")));
-        // Poster caching runs unawaited and does not block queuing; it needs both a client and a
-        // poster reference.
-        if(client!=null && !string.IsNullOrWhiteSpace(e.Poster)) CacheDownloadPoster(target,job.Id,client.ImageUrl(e.Poster));
-    }
-
-    async Task ShowDownloads() {
-        if(!await RequireDownloadSubscription()) return;
-        if(downloads == null) { MessageBox.Show(Window,downloadStorageError ?? A("Download storage is unavailable.","مساحة التنزيل غير متاحة."),BrandName,MessageBoxButton.OK,MessageBoxImage.Warning); return; }
-        section="downloads"; UI(); DrawDownloads();
-    }
-
-    async Task PlayDownload(DownloadJob j) {
-        try {
-            if(dataGuard != null)DataFolder.CreateDirectory(Path.GetDirectoryName(j.File));
-            // An empty path is passed when storage failed or the file is gone, so Prepare fails
-            // and the catch shows the playback error.
-            var local = await Snapshots.Prepare(downloadStorageError!=null||!File.Exists(j.File)?string.Empty:j.File,Path.Combine(dataGuard==null?dataDirectory:dataGuard.CacheDirectory,"downloads"),"download-"+j.File.ToUpperInvariant(),false);
-            var port = playback.Start(local.Effective,client.Http);
-            backend.Play("http://127.0.0.1:"+port+"/video","file",null);
-            Focus();
-        } catch {
-            MessageBox.Show(Window,A("The downloaded file could not be played. Check that it exists and Edge has file permission.","تعذر تشغيل الملف المحفوظ. تحقق من وجوده وصلاحية الوصول."),A("Playback error","خطأ في التشغيل"),MessageBoxButton.OK,MessageBoxImage.Warning);
-        }
     }
 
     void UpdateDownloads() {

@@ -142,11 +142,10 @@ namespace DrariRel
             var dock = new DockPanel();
             var actions = Row(); DockPanel.SetDock(actions, Dock.Right);
             bool running = j.Status == "downloading" || j.Status == "queued";
-            // Play when ready, Pause while downloading or queued, Resume otherwise. Callbacks
-            // arrive off the UI thread, so both hop to the dispatcher and only redraw while the
-            // downloads page is still shown.
-            actions.Children.Add(Button(j.Status == "ready" ? A("Play", "تشغيل") : running ? A("Pause", "إيقاف مؤقت") : A("Resume", "استكمال"), () => downloads.Run(j, delegate { UiDispatcher.BeginInvoke(new Action(() => { if (ShowingDownloads()) DrawDownloads(); })); }, delegate(string error) { UiDispatcher.BeginInvoke(new Action(() => { if (ShowingDownloads() && j.Status == "failed") { try { ExceptionDispatchInfo.Capture(new Exception(error)).Throw(); } catch (Exception problem) { ShowPlaybackIssue(problem); } DrawDownloads(); } })); }), j.Status == "ready"));
-            actions.Children.Add(Button(A("Delete", "حذف"), async () => { if (await Confirm(A("Delete this downloaded video?", "حذف هذا الفيديو؟"), A("It will be removed from this device only. Your watch progress and subscription are not changed.", "سيُحذف من هذا الجهاز فقط. لن يتغير تقدم المشاهدة أو الاشتراك."), A("Delete video"))) { downloads.Remove(j.Id); DrawDownloads(); } }, false));
+            // Play when ready, Pause while downloading or queued, Resume otherwise.
+            var row = new DownloadRowState { app = this, j = j, running = running };
+            actions.Children.Add(Button(j.Status == "ready" ? A("Play", "تشغيل") : running ? A("Pause", "إيقاف مؤقت") : A("Resume", "استكمال"), row.Start, j.Status == "ready"));
+            actions.Children.Add(Button(A("Delete", "حذف"), row.Remove, false));
             dock.Children.Add(actions);
             var image = DownloadPoster(j, 48, 68); image.Margin = new Thickness(0, 0, 16, 0); DockPanel.SetDock(image, Dock.Left);
             dock.Children.Add(image);
@@ -166,17 +165,17 @@ namespace DrariRel
             content.Children.Add(bar);
             Action<DownloadJob> update = delegate(DownloadJob current)
             {
-                label.Text = DownloadStateText(current);
-                estimate.Text = DownloadEstimateText(current);
+                label.Text = DownloadStatus(current);
+                estimate.Text = DownloadProgressText(current);
                 // Fraction of the file received, clamped to 0..1; zero when the total size is
                 // unknown. Example: 30 of 120 bytes gives 0.25.
-                double percent = current.Bytes > 0 ? Math.Min(1.0, Math.Max(0.0, (double)current.Received / current.Bytes)) : 0.0;
+                double percent = current.Total > 0 ? Math.Min(1.0, Math.Max(0.0, (double)current.Received / current.Total)) : 0.0;
                 if (current.Status != "ready")
                 {
                     // With no known total the bar stays indeterminate; the value is only primed to
                     // at least 0.08 so it does not start empty when a total arrives.
-                    if (current.Bytes <= 0 && bar.IsIndeterminate) bar.Value = Math.Max(0.08, percent);
-                    else if (current.Bytes > 0)
+                    if (current.Total <= 0 && bar.IsIndeterminate) bar.Value = Math.Max(0.08, percent);
+                    else if (current.Total > 0)
                     {
                         // Leaving indeterminate mode, the value is first set directly so the
                         // animation starts from the real fraction rather than a stale one.
@@ -206,7 +205,7 @@ namespace DrariRel
             return Text(value, Math.Max(11, size - 1), color);
         }
 
-        Grid SettingsPageHeader(string title, string subtitle, UIElement actions)
+        Grid SettingsPageHeader(string title, string subtitle, UIElement actions = null)
         {
             var header = Header(title, subtitle, actions);
             // Assumes Header puts the title block first, with the title then an optional subtitle
@@ -356,7 +355,7 @@ namespace DrariRel
             return plan == "year" ? A("One year", "سنة واحدة") : A("No active plan", "لا توجد باقة سارية");
         }
 
-        string SubscriptionSummary()
+        string SubscriptionStatus()
         {
             // Without an active licence, suspension takes precedence over a submitted request.
             if (!license.Active)

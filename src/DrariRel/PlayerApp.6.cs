@@ -64,11 +64,11 @@ public sealed partial class PlayerApp {
         if(!paid || license.Claims.plan!="lifetime")
             actions.Children.Add(WizardButton(paid ? A("Renew subscription", "تجديد الاشتراك") : A("Review / submit a request", "مراجعة أو إرسال طلب"), () => { checkoutConfig=null; ShowActivation(0,false); return Task.FromResult(0); }, !active));
         actions.Children.Add(WizardButton(A("Refresh status", "تحديث الحالة"), async () => {
-            actionLoading.Visibility=Visibility.Visible;
+            if(actionLoading!=null)actionLoading.Visibility=Visibility.Visible;
             SetBusy(true);
             try { await VerifyStoredLicense(); }
             catch { Error(A("Could not check the subscription. Check your connection.", "تعذر التحقق من الاشتراك. راجع اتصالك.")); }
-            finally { SetBusy(false); actionLoading.Visibility=Visibility.Collapsed; }
+            finally { SetBusy(false); if(actionLoading!=null)actionLoading.Visibility=Visibility.Collapsed; }
         }, false));
         // Shared spacing is applied after all buttons are added, so it covers whichever subset was
         // created.
@@ -107,12 +107,12 @@ public sealed partial class PlayerApp {
                 // The limit of 3 to 1000 characters after trimming matches the field's 1000
                 // character cap.
                 if(text.Length<3 || text.Length>1000){ feedback.Text=A("Write a message of 3 to 1,000 characters.","اكتب رسالة من 3 إلى 1000 حرف."); return; }
-                actionLoading.Visibility=Visibility.Visible; SetBusy(true); send.IsEnabled=false;
+                if(actionLoading!=null)actionLoading.Visibility=Visibility.Visible; SetBusy(true); send.IsEnabled=false;
                 // The draft field is cleared only after the POST succeeds. Re-verifying the
                 // license refreshes the displayed status.
-                try { await Api("POST","/api/subscription-messages",new Dictionary<string,string>{{"subscription_request_id",license.Checkout.order_id},{"message",text}}); message.Text=""; feedback.Text=A("Message sent.","تم إرسال الرسالة."); await VerifyStoredLicense(); }
+                try { await license.SendFollowup(text); message.Text=""; feedback.Text=A("Message sent.","تم إرسال الرسالة."); await VerifyStoredLicense(); }
                 catch(Exception ex){ feedback.Text=SubscriptionMessageError(ex.Message.Replace("remote_error:","")); message.IsEnabled=true; send.IsEnabled=message.Text.Trim().Length>=3; }
-                finally { SetBusy(false); actionLoading.Visibility=Visibility.Collapsed; }
+                finally { SetBusy(false); if(actionLoading!=null)actionLoading.Visibility=Visibility.Collapsed; }
             };
             send=WizardButton(A("Send message","إرسال الرسالة"), sendMessage); send.Tag="send-subscription-message";
             // The initial enabled state is set from the draft text, because TextChanged does not
@@ -152,11 +152,11 @@ public sealed partial class PlayerApp {
     /// </summary>
     private async void LoadReferralBody(StackPanel body, int generation){
         try {
-            var response=await Api("GET","/api/referrals/me",null);
+            var response=await license.GetReferralRewards();
             // A newer render or refresh has started since this request began, so this response is
             // stale.
             if(generation!=referralLoadGeneration) return;
-            referralSnapshot=new JavaScriptSerializer().Deserialize<ReferralRewards>(response);
+            referralSnapshot=response;
             referralUpdated=DateTime.Now;
             RenderReferralBody(body, referralSnapshot, null, false);
         } catch(Exception ex) {
@@ -223,7 +223,7 @@ public sealed partial class PlayerApp {
         linkCard.Children.Add(linkBox);
         var shareFeedback=SettingsText("",12,"#72C9B4");
         var actions=new WrapPanel();
-        Func<string,string,Task> copy=(text,message)=>{ Clipboard.SetText(text); shareFeedback.Text=message; return Task.FromResult(0); };
+        Func<string,string,Task> copy=(text,notice)=>{ Clipboard.SetText(text); shareFeedback.Text=notice; return Task.FromResult(0); };
         actions.Children.Add(WizardButton(A("Copy link","نسخ الرابط"),()=>copy(link,A("Link copied.","تم نسخ الرابط.")),true));
         var message=A("People usually install and register during their trial. IPTV content still requires their own access and we may be unable to attribute a reward.","غالبًا يُسجِّل الأشخاص الجدد خلال التجربة، ورصيد محتوى IPTV يتطلب اشتراكًا مستقلًا وقد يتعذر اعتماد مكافأة.")+"\n\n"+A("Watch movies, series and TV together on one screen with Edge Player.","شاهد الأفلام والمسلسلات والتلفزيون معًا على شاشة واحدة عبر Edge Player.")+"\n"+link;
         actions.Children.Add(WizardButton(A("Copy invitation message","نسخ رسالة الدعوة"),()=>copy(message,A("Invitation message copied.","تم نسخ رسالة الدعوة.")),false));
@@ -260,15 +260,13 @@ public sealed partial class PlayerApp {
             Func<Task> send = async()=>{
                 var text=field.Text.Trim(); submitFeedback.Text="";
                 if(text.Length<3 || text.Length>1000){ submitFeedback.Text=A("Write a message of 3 to 1,000 characters.","اكتب رسالة من 3 إلى 1000 حرف."); return; }
-                actionLoading.Visibility=Visibility.Visible; SetBusy(true); sendButton.IsEnabled=false;
+                if(actionLoading!=null)actionLoading.Visibility=Visibility.Visible; SetBusy(true); sendButton.IsEnabled=false;
                 try {
-                    var response=await Api("POST","/api/payout-requests",new Dictionary<string,string>{{"message",text}});
-                    // After a successful send, the draft is replaced with a confirmation text and
-                    // the body is redrawn from the same snapshot. The form shows this text until a
-                    // refresh brings the new payout request.
-                    if(response.Contains("\"auto_approved\":true")) rewardMessageDraft=A("Your prepared reward message is sent. Automatic payment is being processed.","تم إرسال رسالة المكافأة المحضرَّة. جارٍ معالجة الدفع التلقائي."); else rewardMessageDraft=A("Your reward request has been sent. We will contact you to arrange payment.","تم إرسال طلب المكافأة. سنتواصل معك لترتيب الدفع."); RenderReferralBody(body,referralSnapshot,null,false);
+                    // SubmitReferralPayout redraws the body with the new payout request and reports its own failures
+                    // under the field, where the button is enabled again.
+                    await SubmitReferralPayout(r,body,field,submitFeedback); sendButton.IsEnabled=true;
                 } catch(Exception ex) { submitFeedback.Text=ReferralError(ex.Message.Replace("remote_error:","")); sendButton.IsEnabled=true; }
-                finally { SetBusy(false); actionLoading.Visibility=Visibility.Collapsed; }
+                finally { SetBusy(false); if(actionLoading!=null)actionLoading.Visibility=Visibility.Collapsed; }
             };
             sendButton=WizardButton(A("Send payout request","إرسال طلب صرف المكافأة"),send,true); sendButton.Tag="send-reward-request";
             // Sending starts disabled while loading or after a load error. TextChanged below
@@ -426,6 +424,7 @@ public sealed partial class PlayerApp {
         fade.Completed+=async (s,a)=> {
             await Task.Delay(25);
             C<Canvas>("Root").Children.Remove(intro);
+            if(startupClick!=null) { startupClick.Dispose(); startupClick=null; }
         };
         intro.BeginAnimation(UIElement.OpacityProperty,fade);
         // The caller resumes after 800 ms, which is longer than the fade.
@@ -454,13 +453,11 @@ public sealed partial class PlayerApp {
     private Task ShowCatchup(){ return Navigate("catchup"); }
 
     private void UpdateServerHint(object sender, TextChangedEventArgs e){
-        C<TextBlock>("ServerHint").Text=C<TextBox>("Server").Text.Trim().StartsWith("http://",StringComparison.OrdinalIgnoreCase)
-            ? UiText.Get("HTTP sends credentials unencrypted. Use HTTPS if your provider supports it.")
-            : UiText.Get("Include http:// or https:// and the port, if provided.");
+        UpdateServerHint();
     }
 
     private void ConnectOnEnter(object sender, KeyEventArgs e){
-        if(e.Key==Key.Return) Run(new Func<Task>(Connect));
+        if(e.Key==Key.Return) Run(SignIn);
     }
 }
 }

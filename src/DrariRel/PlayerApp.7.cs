@@ -16,13 +16,6 @@ namespace DrariRel
 {
     public sealed partial class PlayerApp
     {
-        private sealed class DownloadButtonState
-        {
-            public WeakReference Button;
-            public Entry Entry;
-            public bool Icon;
-            public object Original;
-        }
         private void TimerTick(object s, EventArgs e) { Tick(); }
         private void SearchTick(object s, EventArgs e) { searchTimer.Stop(); ApplyLibraryFilter(); }
         private async void Closing(object s, System.ComponentModel.CancelEventArgs e)
@@ -35,12 +28,13 @@ namespace DrariRel
             // Repeated close requests during cleanup are cancelled as well but start no second
             // cleanup.
             if (closing) return;
+            if (!ConfirmClose()) return;
             closing = true;
             request.Cancel();
             CancelArtwork();
             timer.Stop(); searchTimer.Stop(); CancelStartupAnimation();
             while (busy) await Task.Delay(50);
-            await StopAll();
+            await DisposeSlots();
             await CloseDownloads();
             SaveState();
             if (client != null) client.Dispose();
@@ -121,7 +115,7 @@ namespace DrariRel
                     if (downloads != null && downloads.Snapshot().Any(j => j.Status == "ready")) { await ShowHome(); return; }
                 }
             }
-            try { if (!await RequireActivation(true)) return; }
+            try { if (!await EnsureActive(true)) return; }
             catch { ShowActivation(-1, false); return; }
             if (launchSubscription) { ShowActivation(0, false); return; }
             var open = ValueArg(args, "--open");
@@ -136,7 +130,7 @@ namespace DrariRel
         }
         private async Task RestoreSavedLibrary()
         {
-            if (rememberedAccount == null || !await RequireActivation(false)) return;
+            if (rememberedAccount == null || !await EnsureActive(false)) return;
             if (client != null) client.Dispose();
             account = rememberedAccount;
             client = new XtreamClient(account);
@@ -160,7 +154,7 @@ namespace DrariRel
             }
         }
 
-        private async void Action(Func<Task> action)
+        private async Task Run(Func<Task> action)
         {
             // Only one action runs at a time. Calls made while busy or closing are dropped, not
             // queued.
@@ -168,7 +162,7 @@ namespace DrariRel
             busy = true;
             // The generation number separates this action's loading indicator from one shown by an
             // earlier action.
-            ShowActionLoading(++busyGeneration);
+            ScheduleActionLoading(++busyGeneration);
             C<FrameworkElement>("Sidebar").IsEnabled = false;
             C<Button>("Connect").IsEnabled = false;
             C<Button>("LocalLogin").IsEnabled = false;

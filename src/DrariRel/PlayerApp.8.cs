@@ -89,21 +89,21 @@ namespace DrariRel
             nowTitle.TextAlignment = TextAlignment.Right;
             Grid.SetColumn(nowTitle, 2);
             grid.Children.Add(nowTitle);
-            seek.PreviewMouseLeftButtonDown += (s, ev) => BeginSeek();
-            seek.PreviewMouseMove += (s, ev) => UpdateSeekPreview();
-            seek.PreviewMouseLeftButtonUp += (s, ev) => CommitSeek();
+            seek.PreviewMouseLeftButtonDown += SeekStart;
+            seek.PreviewMouseMove += SeekMove;
+            seek.PreviewMouseLeftButtonUp += SeekEnd;
             // A drag ended by losing capture, not by a button release, is dropped along with its
             // pending seek position.
             seek.LostMouseCapture += (s, ev) => { if (dragging) { dragging = false; pendingSeek = -1; } };
-            seek.ValueChanged += Seek_ValueChanged;
+            seek.ValueChanged += SeekValue;
             Put(controls, grid, 1);
             if (inlineLive) grid.Visibility = Visibility.Collapsed;
             var bottom = new DockPanel();
             bottom.Margin = new Thickness(0, 12, 0, 10);
             var actions = Row();
             actions.HorizontalAlignment = HorizontalAlignment.Right;
-            actions.Children.Add(IconButton("microphone", UiText.Get("Audio track"), () => ShowAudioPanel(null), false));
-            actions.Children.Add(IconButton("subtitles", UiText.Get("Subtitles"), () => ShowSubtitlesPanel(null), false));
+            actions.Children.Add(IconButton("microphone", UiText.Get("Audio track"), AudioTracks, false));
+            actions.Children.Add(IconButton("subtitles", UiText.Get("Subtitles"), SubtitleTracks, false));
             fullscreenButton = IconButton("expand", UiText.Get("Enter full screen (F)"), ToggleFullscreen, false);
             actions.Children.Add(fullscreenButton);
             DockPanel.SetDock(actions, Dock.Right);
@@ -112,8 +112,8 @@ namespace DrariRel
             playPause = IconButton("pause", UiText.Get("Pause (Space)"), TogglePause, true);
             transport.Children.Add(playPause);
             transport.Children.Add(IconButton("stop", UiText.Get("Stop playback"), StopPlayback, false));
-            seekBack = IconButton("rewind", UiText.Get("Back 10 seconds"), () => Seek(-10), false);
-            seekForward = IconButton("forward", UiText.Get("Forward 10 seconds"), () => Seek(10), false);
+            seekBack = IconButton("rewind", UiText.Get("Back 10 seconds"), SkipBack, false);
+            seekForward = IconButton("forward", UiText.Get("Forward 10 seconds"), SkipForward, false);
             transport.Children.Add(seekBack);
             transport.Children.Add(seekForward);
             if (inlineLive) { seekBack.Visibility = Visibility.Collapsed; seekForward.Visibility = Visibility.Collapsed; }
@@ -131,7 +131,7 @@ namespace DrariRel
             // Yield once at Background priority so the new layout can render before the episode
             // lookup and the engine start.
             await Window.Dispatcher.InvokeAsync(() => { }, DispatcherPriority.Background);
-            await ResolveEpisodeSequence(entry);
+            await LoadEpisodeSequence(entry);
             RefreshEpisodeNavigation(entry);
             // The token is read only after the awaits above, so a request cancelled meanwhile
             // stops here before any media is opened.

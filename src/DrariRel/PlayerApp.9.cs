@@ -29,12 +29,6 @@ namespace DrariRel {
             token.ThrowIfCancellationRequested();if(!ReferenceEquals(currentLibrary,screen))return;screen.Categories.Add(new Category{Id="",Name=L(value=="live"||value=="catchup"?"All channels":value=="movie"?"All movies":"All series")});
             screen.Categories.AddRange(categoryTask.Result);screen.Items=titleTask.Result;screen.Loading=false;ApplyLibraryFilter();
         }
-        /// <summary>
-        /// With SearchAllTitles the parent already holds every title, so the category is filtered
-        /// locally; an empty category id keeps all items. Catch-up keeps only channels with at
-        /// least one archive day.
-        /// </summary>
-        async Task OpenCategory(LibraryScreen parent,Category category){await Prepare(parent.Kind);var screen=new LibraryScreen{Kind=parent.Kind,CategoryId=category.Id,Title=category.Name,Subtitle=LibraryTitle(parent.Kind),Parent=parent,Loading=true,ListView=parent.Kind=="live"||parent.Kind=="catchup"};BuildBrowser(screen);var items=parent.SearchAllTitles?parent.Items.Where(x=>string.IsNullOrEmpty(category.Id)||x.Category==category.Id).ToList():await client.EntriesAsync(parent.Kind=="catchup"?"live":parent.Kind,category.Id,request.Token);screen.Items=parent.Kind=="catchup"?items.Where(x=>x.ArchiveDays>0).ToList():items;screen.Loading=false;ApplyLibraryFilter();}
         async Task RefreshOpenLibraryAsync(LibraryScreen screen){await Prepare(screen.Kind);if(screen.Kind=="favorites")screen.Items=saved.Favorites.ToList();if(screen.Kind=="recent")screen.Items=saved.History.Select(x=>x.Entry).ToList();if(screen.Kind=="continue")screen.Items=ContinueWatching();BuildBrowser(screen);}
         /// <summary>
         /// Only series, and live channels opened from the catch-up library, get a drill-down

@@ -307,7 +307,7 @@ namespace DrariRel {
                 sidebarColumn.Width = new Wpf.GridLength(276);
                 sidebar.Visibility = Wpf.Visibility.Visible;
                 ExitImmersive();
-                await OpenLibraryAsync(new LibraryScreen(value));
+                await OpenAsync(value);
                 return;
             }
             section = value;
@@ -318,12 +318,16 @@ namespace DrariRel {
             if (value == "settings") {
                 BuildSettings();
             } else {
-                await OpenLibraryAsync(new LibraryScreen(value));
+                await OpenAsync(value);
             }
         }
 
         async Task OpenCategory(Category category, LibraryScreen parent) {
+            await Prepare(parent.Kind);
             var screen = new LibraryScreen(parent.Kind);
+            screen.CategoryId = category.Id;
+            screen.Title = category.Name;
+            screen.Subtitle = LibraryTitle(parent.Kind);
             screen.Query = parent.Query;
             screen.Parent = parent;
             screen.ListView = parent.IsCatchUp || parent.ListView;
@@ -335,10 +339,12 @@ namespace DrariRel {
             // The browser is built before loading starts, so the loading indicator shows at once.
             BuildBrowser(screen);
             try {
-                // Searching all titles asks for the whole kind with an empty category id.
-                screen.Items.AddRange(parent.IsCatchUp ? await app.CatchUp(category.Id) : await app.Library(parent.SearchAllTitles ? "" : category.Id, parent.Kind));
-            } catch (Exception error) {
-                app.LogLine("ERROR Xtream " + category.Name + ": " + error.Message);
+                // When all titles are searched the parent already holds every title, so the category
+                // is filtered locally; an empty category id keeps all items. Catch-up browses the
+                // live channels and keeps only those with at least one archive day.
+                var items = parent.SearchAllTitles ? parent.Items.Where(x => string.IsNullOrEmpty(category.Id) || x.Category == category.Id).ToList()
+                    : await client.EntriesAsync(parent.IsCatchUp ? "live" : parent.Kind, category.Id, request.Token);
+                screen.Items.AddRange(parent.IsCatchUp ? items.Where(x => x.ArchiveDays > 0) : items);
             } finally {
                 screen.Loading = false;
                 // The filter is applied only if this screen is still current, so a late load does
@@ -357,7 +363,7 @@ namespace DrariRel {
             if (screen.NeedsRefresh && screen.Categories.Count > 0) {
                 screen.NeedsRefresh = false;
                 if (screen.Parent == null) {
-                    _ = LoadLibrary(screen);
+                    _ = RefreshOpenLibraryAsync(screen);
                 } else {
                     _ = OpenCategory(new Category { Id = screen.CategoryId, Name = screen.Title }, screen.Parent);
                 }
@@ -378,36 +384,16 @@ namespace DrariRel {
 
             // The return target is kept when opening a series, so going back after an episode
             // lands on the library the user came from.
-            var previous = playbackReturn ?? playerReturn;
-            if (entry.Kind == "series") {
-                playbackReturn = previous;
-                var seasons = await app.Seasons(entry);
-                var screen = new LibraryScreen("series");
-                screen.IsEpisodes = true;
-                screen.Title = entry.Name;
-                screen.Subtitle = UiText.Get(seasons.Count + " seasons, parts or arcs · Select an episode");
-                var local = await app.EpisodesForSelection(entry, seasons);
-                // Locally known episodes take priority; otherwise episodes are listed season by
-                // season in number order.
-                if (local.Count > 0) {
-                    foreach (var episode in local) {
-                        episode.Kind = "series";
-                        episode.SeriesId = entry.Id;
-                        episode.PreviousWindow = entry.PreviousWindow;
-                        screen.Items.Add(episode);
-                    }
-                } else {
-                    foreach (var season in seasons.OrderBy(x => x.Number)) {
-                        foreach (var episode in season.Episodes) {
-                            episode.Kind = "series";
-                            screen.Items.Add(episode);
-                        }
-                    }
-                }
-                BuildBrowser(screen);
+            // Catch-up channels open their archived programmes the same way.
+            if (entry.Kind == "series" || currentLibrary != null && currentLibrary.IsCatchUp && entry.Kind == "live") {
+                await OpenEntryAsync(entry);
             } else {
-                playbackReturn = null;
-                await PlaySelected(entry);
+                // Entries with a ready download need the offline-downloads license rather than activation;
+                // the check is repeated after the subscription prompt, and returns if it still fails.
+                if (downloads != null && downloads.Ready(entry) != null) { if (!license.CheckOfflineDownloads()) { await RequireDownloadSubscription(); if (!license.CheckOfflineDownloads()) return; } }
+                else { if (!await EnsureActive(false)) return; }
+                if (entry.Kind == "live") await OpenLiveEntry(entry);
+                else { playbackReturn = currentLibrary; await ShowPlayer(entry); }
             }
         }
 

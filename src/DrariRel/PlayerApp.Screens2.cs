@@ -1,0 +1,135 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Media;
+
+namespace DrariRel
+{
+    public sealed partial class PlayerApp
+    {
+        int multiviewScreens = 2;
+
+        /// <summary>
+        /// Multiview plays several channels side by side, one slot per screen; only the slot at
+        /// activeAudio is heard. Without a subscription the list offers local files from the
+        /// history. Rebuilding the page (a new layout, or Stop all) stops every screen.
+        /// </summary>
+        async Task ShowMultiview()
+        {
+            await Prepare("multiview");
+            C<Grid>("Login").Visibility = Visibility.Collapsed;
+            C<Grid>("Shell").Visibility = Visibility.Visible;
+            var layout = Rows(Auto, Star, Auto);
+            var actions = Row();
+            var shape = new ComboBox { ItemsSource = new[] { L("2 screens"), L("4 screens") }, SelectedIndex = multiviewScreens == 4 ? 1 : 0, MinWidth = 130, Margin = new Thickness(0, 0, 12, 0) };
+            shape.SelectionChanged += delegate { multiviewScreens = shape.SelectedIndex == 1 ? 4 : 2; Run(ShowMultiview); };
+            var shapeLabel = Text(L("Layout  "), 13, "#A0ADBF");
+            shapeLabel.VerticalAlignment = VerticalAlignment.Center;
+            actions.Children.Add(shapeLabel);
+            actions.Children.Add(shape);
+            actions.Children.Add(Button(L("Stop all streams"), ShowMultiview));
+            Put(layout, Header(L("Multiview"), L("More than one moment. One screen."), actions), 0);
+            var body = new Grid();
+            body.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(300) });
+            body.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(20) });
+            body.ColumnDefinitions.Add(new ColumnDefinition());
+            var channels = new ListBox { DisplayMemberPath = "Name", Background = Brushes.Transparent, BorderThickness = new Thickness(0), Foreground = Brush("#EEF2F8"), FontSize = 14 };
+            ScrollViewer.SetHorizontalScrollBarVisibility(channels, ScrollBarVisibility.Disabled);
+            System.Windows.Automation.AutomationProperties.SetName(channels, L("Channels"));
+            body.Children.Add(channels);
+            var loading = LoadingIndicator(L("Loading channels…"), true);
+            body.Children.Add(loading);
+            var screens = new UniformGrid { Columns = 2, Rows = multiviewScreens / 2 };
+            Grid.SetColumn(screens, 2);
+            body.Children.Add(screens);
+            for (int i = 0; i < multiviewScreens; i++) screens.Children.Add(MultiviewScreen(i, channels));
+            Put(layout, body, 1);
+            status = Text(L("Each playing screen uses one subscription connection. Only the selected screen plays sound."), 12, "#A0ADBF");
+            status.Margin = new Thickness(0, 12, 0, 0);
+            Put(layout, status, 2);
+            page.Content = layout;
+            try
+            {
+                if (client != null) channels.ItemsSource = await client.EntriesAsync("live", "", request.Token);
+                else
+                {
+                    channels.ItemsSource = saved.History.Select(x => x.Entry).Where(x => x.Kind == "local").ToList();
+                    status.Text = L("Choose local files from your recent history.");
+                }
+            }
+            finally { loading.Visibility = Visibility.Collapsed; }
+        }
+
+        FrameworkElement MultiviewScreen(int index, ListBox channels)
+        {
+            var cell = Rows(Star, Auto);
+            cell.Margin = new Thickness(6);
+            var video = new Grid { Background = Brushes.Black };
+            Put(cell, video, 0);
+            var bar = Row();
+            bar.Margin = new Thickness(0, 6, 0, 0);
+            var label = Text(L("Screen ") + (index + 1), 12, "#A0ADBF");
+            label.VerticalAlignment = VerticalAlignment.Center;
+            label.Margin = new Thickness(0, 0, 10, 0);
+            label.TextTrimming = TextTrimming.CharacterEllipsis;
+            label.MaxWidth = 220;
+            VideoSlot slot = null;
+            bar.Children.Add(IconButton("play", L("Play"), async () =>
+            {
+                var entry = channels.SelectedItem as Entry;
+                if (entry == null) { status.Text = L("Choose a channel from the list first."); return; }
+                // Every other screen with an engine holds one of the provider's connections.
+                int others = slots.Count(x => x != slot && x.Engine != null);
+                if (account != null && account.MaxConnections > 0 && others >= account.MaxConnections)
+                {
+                    status.Text = L("Your subscription allows ") + account.MaxConnections + L(" simultaneous connection(s). Stop another screen first.");
+                    return;
+                }
+                if (!await EnsureActive(false)) return;
+                if (slot == null)
+                {
+                    slot = CreateVideo();
+                    video.Children.Add(slot.Host);
+                    // The new surface is laid out before the engine takes its window handle.
+                    await Window.Dispatcher.InvokeAsync(() => { }, System.Windows.Threading.DispatcherPriority.Background);
+                }
+                label.Text = L("Screen ") + (index + 1) + " · " + entry.Name;
+                await PlaySlot(slot, entry);
+            }, true));
+            bar.Children.Add(IconButton("volume", L("Listen to this screen"), () =>
+            {
+                if (slot != null && slots.Contains(slot))
+                {
+                    activeAudio = slots.IndexOf(slot);
+                    ApplyVolumes();
+                    status.Text = L("Sound is playing from screen ") + (index + 1);
+                }
+                return Task.FromResult(0);
+            }));
+            bar.Children.Add(IconButton("stop", L("Stop this stream"), async () =>
+            {
+                if (slot == null) return;
+                var stopped = slot;
+                slot = null;
+                label.Text = L("Screen ") + (index + 1);
+                SavePosition(stopped);
+                SaveState();
+                // The heard screen keeps its sound although the list shifts.
+                var heard = activeAudio < slots.Count ? slots[activeAudio] : null;
+                slots.Remove(stopped);
+                activeAudio = Math.Max(0, slots.IndexOf(heard));
+                ApplyVolumes();
+                video.Children.Remove(stopped.Host);
+                if (stopped.Engine != null) { var engine = stopped.Engine; await Task.Run(() => engine.Dispose()); }
+                stopped.Host.Dispose();
+                stopped.Surface.Dispose();
+            }));
+            bar.Children.Add(label);
+            Put(cell, bar, 1);
+            return cell;
+        }
+    }
+}
