@@ -46,6 +46,7 @@ namespace DrariRel {
       await DisposeSlots();
       ResetEpisodeOffer();
       episodeOffer = null;
+      if (informationOverlay != null) informationOverlay.Visibility = System.Windows.Visibility.Collapsed;
       ResetLiveBrowser();
       CancelArtwork();
       section = value;

@@ -56,7 +56,8 @@ Task PlayAdjacentEpisode(int direction){var target=mainSlot==null||episodeSequen
 Task PlayEpisode(Entry entry){
 if(entry==null||entry.Kind!="episode")return Task.FromResult(0);
 ResetEpisodeOffer();
-return PlaySlot(mainSlot,entry);
+// Without a player (from the information overlay) the episode opens the player.
+return mainSlot==null?OpenEntry(entry):PlaySlot(mainSlot,entry);
 }
 void ResetEpisodeOffer(){episodeFinishedOffered=false;if(episodeOffer!=null)episodeOffer.Visibility=Visibility.Collapsed;}
 /// <summary>
@@ -91,6 +92,99 @@ static string SeasonLabel(int number,string supplied){
 // Generic ones are replaced by a localized label built from the number.
 if(!string.IsNullOrWhiteSpace(supplied)&&!System.Text.RegularExpressions.Regex.IsMatch(supplied,"^(Season|Part)\\s*[-:]?\\s*\\d+$",System.Text.RegularExpressions.RegexOptions.IgnoreCase))return supplied;
 return number==0?A("Specials","حلقات خاصة"):A("Season / Part ","الموسم / الجزء ")+number;
+}
+async Task ShowWorkInformation(Entry entry){
+ShowInformationLoading();
+if(entry.Kind=="episode"){
+await EnrichSeriesAsync(entry);
+var thumb=entry.Thumb;
+if(string.IsNullOrEmpty(thumb))thumb=entry.Artwork;
+var meta=new List<string>();
+var rating=StarRatingElement(entry.Rating);
+if(rating!=null)meta.Add(rating);
+if(0<=entry.ReleaseYear&&entry.ReleaseYear<=99)meta.Add((2000+entry.ReleaseYear).ToString());
+var length=DurationLabel(entry);if(length.Length>0)meta.Add(length);
+var synopsis=entry.Plot.Length==0?A("No description is available for this work.","لا يتوفر وصف لهذا العمل."):L(entry.Plot);
+Section(A("Series information","معلومات المسلسل"),LocalizedName(entry),string.IsNullOrEmpty(thumb)?null:thumb,synopsis,meta);return;
+}
+var entries=new List<Entry>();entries.Add(null);
+await LoadSeriesHierarchyAsync(entry,entries);
+// entries[0] is a null placeholder, so hierarchy results start at index 1. A row with the same
+// key that is an episode is preferred; otherwise a series, the container, yields no selection and
+// a movie selects itself.
+Entry selected=entries.Skip(1).FirstOrDefault(candidate=>candidate.Kind=="episode"&&candidate.Key==entry.Key)??(entry.Kind=="series"?null:entry);
+if(selected==null&&!string.IsNullOrEmpty(entry.Extension)){selected=new Entry{Name=entry.Name,Stream=entry.Stream,Group=entry.Group,Kind=entry.Kind,Extension=entry.Extension,Thumb=entry.Thumb,EpisodeNumber=entry.EpisodeNumber,SeasonNumber=entry.SeasonNumber,DurationSeconds=entry.DurationSeconds,Plot=entry.Plot,DetailLoaded=entry.DetailLoaded,Detail=entry.Detail,ReleaseYear=entry.ReleaseYear,Rating=entry.Rating};entries.Add(selected);}
+if(selected==null&&entry.SeasonNumber==0&&entry.EpisodeNumber==int.MaxValue)return;
+var thumbSource=selected==null?null:selected.Thumb;
+if(string.IsNullOrEmpty(thumbSource))thumbSource=entry.Artwork;
+Entry target=selected??entries.Skip(1).FirstOrDefault();
+string description=string.IsNullOrWhiteSpace(target==null?"":target.Plot)?A("No description is available for this Series.","لا يتوفر وصف لهذا المسلسل."):L(target.Plot);
+// Single means one playable title, a movie, rather than a series with its seasons. Then a Play
+// button replaces the season list.
+bool single=selected!=null;
+var content=new StackPanel{HorizontalAlignment=HorizontalAlignment.Center,VerticalAlignment=VerticalAlignment.Center,FlowDirection=Window.FlowDirection,Width=Math.Min(1180,Math.Max(560,Window.ActualWidth-48))};
+var hero=new Grid{Height=260,Margin=new Thickness(0,0,0,22)};hero.ColumnDefinitions.Add(new ColumnDefinition{Width=new GridLength(230)});hero.ColumnDefinitions.Add(new ColumnDefinition{Width=new GridLength(18)});hero.ColumnDefinitions.Add(new ColumnDefinition{Width=new GridLength(1,GridUnitType.Star)});
+var poster=EntryPosterVisual(thumbSource,null,9);IsPoster(poster);poster.Width=230;poster.Height=260;content.DataContext=target;content.SetValue(System.Windows.Automation.AutomationProperties.NameProperty,LocalizedName(target));
+hero.Children.Add(poster);
+var summary=new StackPanel{VerticalAlignment=VerticalAlignment.Center};Grid.SetColumn(summary,2);
+summary.Children.Add(Text(LocalizedName(target),23,"#EEF2F8"));
+var badges=new List<Border>();
+var duration=DurationLabel(entry);if(duration.Length>0)badges.Add(LibraryBadge(duration,"3A4458DD","DDE4EF"));
+// Rating, release date and genre come from the provider's information.
+if(entry.Information!=null)foreach(var fact in new[]{StarRatingElement(entry.Information.Rating),entry.Information.ReleaseDate,entry.Information.Genre})if(!string.IsNullOrWhiteSpace(fact))badges.Add(LibraryBadge(fact,"3A4458DD","DDE4EF"));
+// Badges are laid out in horizontal rows of at most three.
+for(int i=0;i<badges.Count;i+=3){var row=new StackPanel{Orientation=Orientation.Horizontal};for(int j=i;j<Math.Min(i+3,badges.Count);j++)row.Children.Add(badges[j]);summary.Children.Add(row);}
+hero.Children.Add(summary);content.Children.Add(hero);AddInformationSection(content,A("Description","الوصف"),description,false,null,null);
+if(entry.Information!=null){AddInformationSection(content,A("Director","الإخراج"),entry.Information.Director,false,null,null);AddInformationSection(content,A("Cast","بطولة"),entry.Information.Cast,false,null,null);}
+var choices=new StackPanel();
+if(!single){
+ var seasons=new StackPanel();
+ // The null placeholder must be removed before the list becomes an EpisodeSequence and before the
+ // season queries below, which read candidate.Kind without a null check.
+ entries.Remove(null);
+ episodeSequence=new EpisodeSequence(entries);
+ // Seasons at 0 or below are grouped with season 1, as EpisodeSequence orders them.
+ foreach(int season in entries.Where(candidate=>candidate.Kind=="episode").Select(candidate=>Math.Max(candidate.SeasonNumber,1)).Distinct()){
+  var button=Button(SeasonLabel(season,entries.First(candidate=>candidate.Kind=="episode"&&Math.Max(candidate.SeasonNumber,1)==season).Group),()=>{
+   var panel=new StackPanel();
+   foreach(var episode in entries.Where(candidate=>candidate.Kind=="episode"&&Math.Max(candidate.SeasonNumber,1)==season).OrderByDescending(candidate=>candidate.EpisodeNumber)){
+    // An unnumbered episode (int.MaxValue) is shown as one past the highest numbered episode in
+    // its season, or 1 if there are none. For example, episodes 1, 2 and 5 give 6.
+    string episodeNumber=(episode.EpisodeNumber==int.MaxValue?entries.Where(candidate=>candidate.SeasonNumber==episode.SeasonNumber&&candidate.EpisodeNumber!=int.MaxValue).Select(candidate=>candidate.EpisodeNumber).DefaultIfEmpty(0).Max()+1:episode.EpisodeNumber).ToString();int number=0;
+    string label=int.TryParse(episodeNumber,out number)?A("Episode ","الحلقة ")+number+" — "+episode.Name:episode.Name;
+    var row=Button(label,()=>ShowWorkInformation(episode),false);row.Style=(Style)Window.FindResource("Row");row.HorizontalContentAlignment=HorizontalAlignment.Left;SetStaticName(row,label);panel.Children.Add(row);
+   }
+   choices.Children.Clear();
+   var back=Button(A("Back to seasons","العودة إلى المواسم"),()=>ShowWorkInformation(entries.First(candidate=>candidate!=null&&candidate.Kind!="episode")),false);back.Style=(Style)Window.FindResource("Row");back.HorizontalContentAlignment=HorizontalAlignment.Left;SetStaticName(back,A("Back to seasons","العودة إلى المواسم"));choices.Children.Add(back);choices.Children.Add(panel);
+   if(choices.Children.Count>0&&choices.Children[0] is DependencyObject)choices.Children.OfType<System.Windows.Controls.Control>().FirstOrDefault()?.Focus();
+   return Task.FromResult(0);
+  },false);
+  button.Style=(Style)Window.FindResource("Row");button.HorizontalContentAlignment=HorizontalAlignment.Left;SetStaticName(button,SeasonLabel(season,entries.First(candidate=>candidate.Kind=="episode"&&Math.Max(candidate.SeasonNumber,1)==season).Group));seasons.Children.Add(button);
+ }
+ choices.Children.Add(seasons);content.Children.Add(choices);
+}
+var actions=Row();actions.Margin=new Thickness(0,22,0,0);
+if(target!=null){
+ if(single)actions.Children.Add(Button(L("Play"),()=>OpenEntry(target),true));
+ if(single){var download=Button(A("Download to watch offline","تحميل للمشاهدة دون اتصال"),()=>StartDownload(target),false);BindDownloadButton(download,target,false);actions.Children.Add(download);}
+ if(!single&&episodeSequence!=null&&episodeSequence.Count>0){
+  // Continue plays the episode after the last one finished in saved, the history of this account
+  // (or of the local library). Otherwise playback starts from the first entry.
+  var continueWatching=episodeSequence.AfterLast(saved.History.Where(record=>record.Completed).Select(record=>record.Entry));
+  var firstLabel=continueWatching!=null?L("Continue"):L("Play first");
+  var firstTarget=continueWatching??episodeSequence.Entries.First();
+
+  if(!single) actions.Children.Add(Button(firstLabel,()=>PlayEpisode(firstTarget),true));
+  actions.Children.Add(Button(A("Play last","تشغيل الأخيرة"),()=>PlayEpisode(episodeSequence.Entries.Last()),false));
+ }
+ actions.Children.Add(Button(L("Play on above"),()=>PlaySlot(0,target),false));actions.Children.Add(Button(L("Play on below"),()=>PlaySlot(1,target),false));
+}
+actions.Children.Add(Button(A("Close","إغلاق"),CloseWorkInformation,false));
+content.Children.Add(actions);
+if(fullscreen){informationSurface.Background=Brushes.Black;informationOverlay.Background=Brushes.Black;mainSlot.Host.Visibility=Visibility.Collapsed;}procedure.Visibility=Visibility.Collapsed;informationScroll.Content=content;informationScroll.VerticalAlignment=VerticalAlignment.Top;informationScroll.Padding=new Thickness(0,0,0,0);RefreshInformationContentLayout();informationOverlay.Visibility=Visibility.Visible;
+if(single)actions.Children[0].Focus();
+else if(entry.Key==target.Key&&entry.Group==target.Group&&entry.Kind==target.Kind&&episodeSequence!=null&&episodeSequence.Last!=null)choices.Children.OfType<StackPanel>().SelectMany(panel=>panel.Children.OfType<Button>()).FirstOrDefault(button=>button.Content.ToString()==SeasonLabel(Math.Max(episodeSequence.Last.SeasonNumber,1),episodeSequence.Last.Group))?.Focus();
+else content.Children.OfType<StackPanel>().Where(panel=>panel!=content).SelectMany(panel=>panel.Children.OfType<Button>()).FirstOrDefault()?.Focus();
 }
 static string A(string en,string ar){return UiText.IsArabic?ar:en;}
 void InitializeActivation(string[] args){license=new EdgeLicense(dataDirectory);enrollmentDraft=license.Draft??new EnrollmentDraft{ContactKind="whatsapp",Plan="year"};Uri link;string deepLink=ValueArg(args,"--url");if(deepLink!=null&&Uri.TryCreate(deepLink,UriKind.Absolute,out link)&&link.Scheme=="edgeplayer"&&link.Host=="subscribe"){launchSubscription=true;foreach(string parameter in link.Query.TrimStart('?').Split('&')){string[] pair=parameter.Split(new[]{'='},2);if(pair.Length!=2)continue;string value=Uri.UnescapeDataString(pair[1]);if(pair[0]=="plan"&&(value=="year"||value=="two_years"||value=="lifetime"))enrollmentDraft.Plan=value;if(pair[0]=="ref"&&Regex.IsMatch(value,"^[A-Za-z0-9_-]{1,20}$"))enrollmentDraft.Referral=value;}}}

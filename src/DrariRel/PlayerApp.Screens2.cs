@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
@@ -11,6 +12,8 @@ namespace DrariRel
     public sealed partial class PlayerApp
     {
         int multiviewScreens = 2;
+        // Each screen's play action, by screen index.
+        readonly List<Func<Entry, Task>> multiviewPlay = new List<Func<Entry, Task>>();
 
         /// <summary>
         /// Multiview plays several channels side by side, one slot per screen; only the slot at
@@ -45,6 +48,7 @@ namespace DrariRel
             var screens = new UniformGrid { Columns = 2, Rows = multiviewScreens / 2 };
             Grid.SetColumn(screens, 2);
             body.Children.Add(screens);
+            multiviewPlay.Clear();
             for (int i = 0; i < multiviewScreens; i++) screens.Children.Add(MultiviewScreen(i, channels));
             Put(layout, body, 1);
             status = Text(L("Each playing screen uses one subscription connection. Only the selected screen plays sound."), 12, "#A0ADBF");
@@ -77,9 +81,8 @@ namespace DrariRel
             label.TextTrimming = TextTrimming.CharacterEllipsis;
             label.MaxWidth = 220;
             VideoSlot slot = null;
-            bar.Children.Add(IconButton("play", L("Play"), async () =>
+            Func<Entry, Task> play = async entry =>
             {
-                var entry = channels.SelectedItem as Entry;
                 if (entry == null) { status.Text = L("Choose a channel from the list first."); return; }
                 // Every other screen with an engine holds one of the provider's connections.
                 int others = slots.Count(x => x != slot && x.Engine != null);
@@ -98,7 +101,9 @@ namespace DrariRel
                 }
                 label.Text = L("Screen ") + (index + 1) + " · " + entry.Name;
                 await PlaySlot(slot, entry);
-            }, true));
+            };
+            multiviewPlay.Add(play);
+            bar.Children.Add(IconButton("play", L("Play"), () => play(channels.SelectedItem as Entry), true));
             bar.Children.Add(IconButton("volume", L("Listen to this screen"), () =>
             {
                 if (slot != null && slots.Contains(slot))
@@ -130,6 +135,19 @@ namespace DrariRel
             bar.Children.Add(label);
             Put(cell, bar, 1);
             return cell;
+        }
+
+        /// <summary>
+        /// "Play on above / below" from the information overlay: slot 0 is Multiview's first screen
+        /// and slot 1 its second, the program's only video slots besides the player's one. A series
+        /// plays the episode its Continue or Play first button would.
+        /// </summary>
+        async Task PlaySlot(int screen, Entry target)
+        {
+            if (target.Kind == "series") target = episodeSequence == null ? null : episodeSequence.AfterLast(saved.History.Where(record => record.Completed).Select(record => record.Entry)) ?? episodeSequence.Entries.FirstOrDefault();
+            if (target == null) return;
+            await ShowMultiview();
+            await multiviewPlay[screen](target);
         }
     }
 }
