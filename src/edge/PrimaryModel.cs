@@ -84,6 +84,9 @@ namespace edge
             LoginToken = null;
             Cowboy = null;
             MyEdge = null;
+            RatingTrendData = null;
+            PossibleMatches.Clear();
+            MyResults.Clear();
         }
 
         /// <summary>

@@ -2,6 +2,7 @@
 // the code): an HTTP server on 127.0.0.1 at the port it is given, answering the operations
 // PrimaryModel calls from the JSON data file it holds (ropingdata.json) and from what it is sent.
 // Sign-ups and claims are kept in memory; activation codes are "texted" into TextsSent.
+// A cowboy with no stats on file gets stats with zero counts.
 //   GET  ropings                  live ropings          GET  ropings/{key}        roping details
 //   GET  ropings/{key}/teams      teams                 GET  cowboys/{id}         profile
 //   GET  cowboys/{id}/myedge      MyEdge stats          GET  cowboys/{id}/trend   rating trend
@@ -113,6 +114,8 @@ namespace RopingServer
                     }
                     if (path[2] == "matches")
                         return Matches(cowboy, query["first"], query["last"]);
+                    if (path[2] == "myedge")
+                        return data["myedge"][path[1]]?.DeepClone() ?? NoStats(cowboy);
                     return data[path[2]]?[path[1]]?.DeepClone();
                 case "POST login":
                     var user = cowboys.FirstOrDefault(c => Text(c, "UserName") == Text(body, "UserName") && Text(c, "Password") == Text(body, "Password"));
@@ -167,6 +170,32 @@ namespace RopingServer
                 matches.Add(match);
             }
             return matches;
+        }
+
+        /// <summary>
+        /// The stats of a cowboy with no ropings on file: zero counts in every round, beside the
+        /// figures of all ropers, which are the same for everyone and come from the stats on file.
+        /// </summary>
+        JsonObject NoStats(JsonNode cowboy)
+        {
+            var field = data["myedge"].AsObject().Select(p => p.Value).FirstOrDefault();
+            var edge = new JsonObject { ["latestHeaderScore"] = cowboy["HeaderScore"]?.DeepClone() ?? 0, ["latestHeelerScore"] = cowboy["HeelerScore"]?.DeepClone() ?? 0 };
+            foreach (var side in new[] { "headerStats", "heelerStats" })
+            {
+                JsonObject Zero() => new JsonObject
+                {
+                    ["isHeader"] = side == "headerStats", ["totalEntries"] = 0, ["roundSteersChased"] = new JsonArray(0, 0, 0, 0),
+                    ["roundSteersCaught"] = new JsonArray(0, 0, 0, 0), ["roundTotalTime"] = new JsonArray(0.0, 0.0, 0.0, 0.0)
+                };
+                var own = Zero();
+                own["cowboyId"] = cowboy["MasterCowboyID"].DeepClone();
+                edge[side] = new JsonObject
+                {
+                    ["masterCowboyId"] = cowboy["MasterCowboyID"].DeepClone(), ["isHeader"] = side == "headerStats", ["totalEntries"] = 0,
+                    ["totalEvents"] = 0, ["indStats"] = own, ["allStats"] = field?[side]?["allStats"]?.DeepClone() ?? Zero()
+                };
+            }
+            return edge;
         }
 
         static JsonNode Find(JsonNode array, string key, string value) => array.AsArray().FirstOrDefault(n => Text(n, key) == value);

@@ -90,5 +90,26 @@ namespace edge.Tests
             Assert.Equal("My Heeling Stats", vm.HeelerStats.Title);
             Assert.Equal("5.5", controller.Model.MyEdge.HeaderRating);
         }
+
+        [Fact]
+        public void AfterLogoutTheNextCowboyStartsWithoutTheOldMatchesAndGetsStats()
+        {
+            var controller = Host.TestDrive();
+            var find = (FindRopingsVM)Press(controller, h => h.FindRopingsButton).BindingContext;
+            Host.Until(() => !find.IsBusy);
+            find.PossibleMatches[0].OnSelectYes.Execute(find.PossibleMatches[0]);
+            ((ContainerVM)controller.ViewStack.Top.BindingContext).OnBackCommand.Execute(null);
+            ((HomeVM)controller.ViewStack.Top.BindingContext).OnLogOutCommand.Execute(null);
+            var login = (LoginVM)controller.ViewStack.Top.BindingContext;
+            login.UserName = "cole";
+            login.Password = "dally";
+            login.OnLoginCommand.Execute(null);
+            Host.Until(() => controller.ViewStack.Top is HomeView);
+            Assert.Empty(controller.Model.PossibleMatches);
+
+            var stats = (StatsVM)Press(controller, h => h.StatsButton).BindingContext;
+            Host.Until(() => stats.HeelerStats != null);
+            Assert.Equal("0 310", $"{stats.HeaderStats.totalEntries} {stats.HeaderStats.allStats.totalRopers}");
+        }
     }
 }
