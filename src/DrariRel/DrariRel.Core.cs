@@ -50,6 +50,7 @@ namespace DrariRel {
       ResetLiveBrowser();
       CancelArtwork();
       section = value;
+      UpdateSidebar();
       UpdateHomeChrome();
       // Episodes highlight the series tab and programs the catch-up tab, as neither has its own
       // nav entry.

@@ -109,6 +109,8 @@ namespace DrariRel {
         // A pending resume is applied only once the engine is seekable and longer than the resume
         // point, then cleared so it runs once.
         if(slot.PendingResume>0&&e.Seekable&&e.Length>slot.PendingResume){e.Time=slot.PendingResume;slot.PendingResume=0;}
+        if(slot.Status!=null)slot.Status.Text=slot.Entry==null?UiText.Get("Choose a channel"):slot.Entry.Name+(state==7?UiText.Get(" · Unavailable"):(state==1||state==2)?UiText.Get(" · Loading"):"");
+        if(slot.PauseButton!=null)Icons.Set(slot.PauseButton,state==3?"pause":"play",UiText.Get(state==3?"Pause":"Play"));
         if(slot==mainSlot&&seek!=null)
         {
           bool seekable=!slot.RestartFromBeginning&&e.Seekable&&e.Length>0;seek.IsEnabled=seekable;seekBack.IsEnabled=seekable;seekForward.IsEnabled=seekable;

@@ -382,10 +382,10 @@ namespace DrariRel
         {
             // names, labels, icons and colors are parallel arrays. They must keep the same length
             // and order, because index i describes one navigation button.
-            string[] names = { "LiveNav", "MovieNav", "SeriesNav", "FavoriteNav", "RecentNav", "CatchNav", "MultiNav", "OpenNav", "SettingsNav" };
-            string[] labels = { "Channels", "Movies", "Series", "Favorites", "Recently watched", "Catch up", "Multiview", "Open video", "Settings" };
-            string[] icons = { "tv", "film", "series", "heart", "clock", "refresh", "grid", "add", "settings" };
-            string[] colors = { "#59CDE2", "#B49AFA", "#E7B766", "#E895B1", "#A8B8D0", "#64BFAE", "#A8B8D0", "#BCC8DA", "#BCC8DA" };
+            string[] names = { "HomeNav", "LiveNav", "MovieNav", "SeriesNav", "FavoriteNav", "RecentNav", "CatchNav", "MultiNav", "OpenNav", "SettingsNav" };
+            string[] labels = { "Home", "Channels", "Movies", "Series", "Favorites", "Recently watched", "Catch up", "Multiview", "Open video", "Settings" };
+            string[] icons = { "home", "tv", "film", "series", "heart", "clock", "refresh", "grid", "add", "settings" };
+            string[] colors = { "#BCC8DA", "#59CDE2", "#B49AFA", "#E7B766", "#E895B1", "#A8B8D0", "#64BFAE", "#A8B8D0", "#BCC8DA", "#BCC8DA" };
             for (int i = 0; i < names.Length; i++)
             {
                 Button b = C<Button>(names[i]);

@@ -81,6 +81,7 @@ namespace DrariRel
             label.TextTrimming = TextTrimming.CharacterEllipsis;
             label.MaxWidth = 220;
             VideoSlot slot = null;
+            Button playButton = null;
             Func<Entry, Task> play = async entry =>
             {
                 if (entry == null) { status.Text = L("Choose a channel from the list first."); return; }
@@ -95,15 +96,24 @@ namespace DrariRel
                 if (slot == null)
                 {
                     slot = CreateVideo();
+                    slot.Status = label;
+                    slot.PauseButton = playButton;
                     video.Children.Add(slot.Host);
                     // The new surface is laid out before the engine takes its window handle.
                     await Window.Dispatcher.InvokeAsync(() => { }, System.Windows.Threading.DispatcherPriority.Background);
                 }
-                label.Text = L("Screen ") + (index + 1) + " · " + entry.Name;
                 await PlaySlot(slot, entry);
             };
             multiviewPlay.Add(play);
-            bar.Children.Add(IconButton("play", L("Play"), () => play(channels.SelectedItem as Entry), true));
+            // Tick names the screen's channel and state in its label, and shows its button as Pause
+            // while it plays: the button then pauses it.
+            playButton = IconButton("play", L("Play"), () =>
+            {
+                if (slot == null || slot.Engine == null || slot.Engine.State != PlaybackState.Playing) return play(channels.SelectedItem as Entry);
+                slot.Engine.Pause(true);
+                return Task.FromResult(0);
+            }, true);
+            bar.Children.Add(playButton);
             bar.Children.Add(IconButton("volume", L("Listen to this screen"), () =>
             {
                 if (slot != null && slots.Contains(slot))

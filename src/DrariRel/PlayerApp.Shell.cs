@@ -114,7 +114,7 @@ namespace DrariRel
             timer.Tick += TimerTick;
             searchTimer.Tick += SearchTick;
             On("Connect", SignIn); On("LocalLogin", OpenVideo); On("SignOut", Logout);
-            On("LiveNav", ShowLive); On("MovieNav", ShowMovies); On("SeriesNav", ShowSeries); On("FavoriteNav", ShowFavorites);
+            On("HomeNav", () => Navigate("home")); On("LiveNav", ShowLive); On("MovieNav", ShowMovies); On("SeriesNav", ShowSeries); On("FavoriteNav", ShowFavorites);
             On("RecentNav", ShowRecent); On("CatchNav", ShowCatchup); On("OpenNav", OpenVideo); On("SettingsNav", Settings); On("MultiNav", ShowMultiview);
             InitializeLanguage();
             InitializeActivation(args);
@@ -321,8 +321,6 @@ namespace DrariRel
             rememberedAccount = null;
             C<PasswordBox>("Password").Clear();
             C<CheckBox>("Remember").IsChecked = false;
-            C<ColumnDefinition>("SidebarColumn").Width = new GridLength(276);
-            C<Border>("Sidebar").Visibility = Visibility.Visible;
             C<Grid>("Shell").Visibility = Visibility.Collapsed;
             C<Grid>("Login").Visibility = Visibility.Visible;
         }

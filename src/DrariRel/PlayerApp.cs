@@ -37,8 +37,7 @@ namespace DrariRel {
             Window.Top = origin.Y;
             Window.Width = size.X;
             Window.Height = size.Y;
-            C<WpfControls.ColumnDefinition>("SidebarColumn").Width = new Wpf.GridLength(0);
-            C<WpfControls.Border>("Sidebar").Visibility = Wpf.Visibility.Collapsed;
+            UpdateSidebar();
             page.Margin = new Wpf.Thickness(0);
             Window.Background = Wpf.Media.Brushes.Black;
             // When the player sits inside the live layout it is moved onto the page, so it fills
@@ -255,11 +254,9 @@ namespace DrariRel {
             Window.Height = oldBounds.Height;
             Window.WindowState = oldState;
             Window.Background = Brush("#0D1118");
-            // The sidebar stays collapsed after exit because full-screen is entered from the
-            // player screen, which has no sidebar; Navigate shows it again when leaving the
-            // player.
-            C<WpfControls.ColumnDefinition>("SidebarColumn").Width = new Wpf.GridLength(0);
-            C<WpfControls.Border>("Sidebar").Visibility = Wpf.Visibility.Collapsed;
+            // The sidebar stays collapsed on the player screen, which has none, and comes back
+            // on any other, such as the live browser's inline player.
+            UpdateSidebar();
             // The player goes back into the live host when live layout is in use, reversing the
             // move made on entry.
             if (liveLayout != null && livePlayerHost != null) {
@@ -296,16 +293,12 @@ namespace DrariRel {
         }
 
         /// <summary>
-        /// Leaving the player restores the sidebar and drops out of full-screen before opening the
-        /// library.
+        /// Leaving the player drops out of full-screen, which brings the sidebar back, before
+        /// opening the library.
         /// </summary>
         async Task Navigate(string value) {
-            var sidebar = C<WpfControls.Border>("Sidebar");
-            var sidebarColumn = C<WpfControls.ColumnDefinition>("SidebarColumn");
             if (section == "player") {
                 section = value;
-                sidebarColumn.Width = new Wpf.GridLength(276);
-                sidebar.Visibility = Wpf.Visibility.Visible;
                 ExitImmersive();
                 await OpenAsync(value);
                 return;
@@ -357,6 +350,7 @@ namespace DrariRel {
             playbackReturn = null;
             StopPreview();
             section = screen.Kind;
+            UpdateSidebar();
             BuildBrowser(screen);
             // A screen is reloaded only once after returning from playback, and only if it has
             // loaded categories; a child screen reloads through its parent.

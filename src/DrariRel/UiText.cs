@@ -67,6 +67,7 @@ namespace DrariRel
 ["Choose your interface language."] = "اختر لغة واجهة التطبيق.",
 ["Language preference could not be saved."] = "تعذر حفظ اختيار اللغة.",
 ["Channels"] = "القنوات",
+["Home"] = "الرئيسية",
 ["Movies"] = "الأفلام",
 ["Series"] = "المسلسلات",
 ["Favorites"] = "المفضلة",

@@ -37,7 +37,6 @@ namespace DrariRel
         public long Length => player.Length;
         public bool Seekable => player.IsSeekable;
         public bool CanPause => player.CanPause;
-        public bool PlaybackEnded => State == PlaybackState.Ended;
 
         // LibVLC volume runs 0-200; the boost percent scales the chosen volume (100 = as chosen).
         public int Volume { get => volume; set { volume = value; ApplyVolume(); } }

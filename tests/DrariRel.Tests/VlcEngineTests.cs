@@ -57,9 +57,9 @@ namespace DrariRel.Tests
                 Until(() => engine.State == PlaybackState.Playing, "resumed");
                 engine.Time = 3000;
                 Until(() => engine.Time >= 3000, "seeked");
-                Until(() => engine.State == PlaybackState.Ended && engine.PlaybackEnded, "ended");
+                Until(() => engine.State == PlaybackState.Ended, "ended");
                 engine.Play(new Uri(file).AbsoluteUri);
-                Until(() => engine.State == PlaybackState.Playing && !engine.PlaybackEnded, "replaying");
+                Until(() => engine.State == PlaybackState.Playing, "replaying");
                 engine.Stop();
                 Until(() => engine.State == PlaybackState.Stopped, "stopped");
             }
@@ -76,7 +76,6 @@ namespace DrariRel.Tests
                 Until(() => engine.State == PlaybackState.Error, "error state");
                 Thread.Sleep(300);
                 Assert.Equal(PlaybackState.Error, engine.State);
-                Assert.False(engine.PlaybackEnded);
             }
         }
     }
