@@ -1,9 +1,11 @@
 // Replacement for an Xtream Codes provider, which can't be had. It answers player_api.php (sign-in,
 // category and stream lists, series and movie information, catch-up listings) and serves the
-// live, movie, series and timeshift stream paths, all from provider.json and from media bytes it
-// generates deterministically. Media answers Range requests (206, Content-Range, ETag and
-// Last-Modified); an .m3u8 path gives an HLS playlist of generated segments (VOD playlists end
-// with #EXT-X-ENDLIST, live ones do not). Bound to 127.0.0.1 only.
+// live, movie, series and timeshift stream paths, all from provider.json and one real sample it
+// holds: 8 seconds of H.264 test pattern and AAC tone, as sample.ts, sample.mp4 and sample.mkv, the
+// containers the paths' extensions name (other extensions are not found). Media answers Range requests (206, Content-Range, ETag and
+// Last-Modified); an .m3u8 path gives an HLS playlist whose segments are the sample's quarters, in
+// order (VOD playlists hold the four and end with #EXT-X-ENDLIST; live ones slide over them as the
+// clock runs, each round's timestamps moved on by the sample's length). Bound to 127.0.0.1 only.
 // Command line: mono XtreamProvider.exe [port]   (default 8080)
 using System;
 using System.Collections.Concurrent;
@@ -21,7 +23,8 @@ namespace Stubs
 {
     public sealed class XtreamProvider
     {
-        const int VodSegments = 4;
+        const int VodSegments = 4, SegmentSeconds = 2;
+        static readonly Dictionary<string, byte[]> Samples = new[] { ".ts", ".mp4", ".mkv" }.ToDictionary(e => e, e => Resource("sample" + e));
         static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
         static readonly string Modified = new DateTime(2024, 1, 1, 0, 0, 0, DateTimeKind.Utc).ToString("R");
         readonly JavaScriptSerializer json = new JavaScriptSerializer();
@@ -32,8 +35,13 @@ namespace Stubs
 
         public XtreamProvider()
         {
-            using (var reader = new StreamReader(typeof(XtreamProvider).Assembly.GetManifestResourceStream("provider.json")))
-                data = (Dictionary<string, object>)json.DeserializeObject(reader.ReadToEnd());
+            data = (Dictionary<string, object>)json.DeserializeObject(Encoding.UTF8.GetString(Resource("provider.json")));
+        }
+
+        static byte[] Resource(string name)
+        {
+            using (var stream = typeof(XtreamProvider).Assembly.GetManifestResourceStream(name))
+            using (var copy = new MemoryStream()) { stream.CopyTo(copy); return copy.ToArray(); }
         }
 
         public static void Main(string[] args)
@@ -204,18 +212,20 @@ namespace Stubs
                     if (ext != ".ts" || days == 0 || !int.TryParse(parts[3], out minutes) || minutes < 1
                         || !DateTime.TryParseExact(parts[4], "yyyy-MM-dd:HH-mm", CultureInfo.InvariantCulture, DateTimeStyles.None, out start)
                         || start < DateTime.Now.AddDays(-days) || start.AddMinutes(minutes) > DateTime.Now) Send(response, 404, new { error = "not_found" });
-                    else Serve(request, response, string.Join("/", parts.Skip(3)), minutes * 2048, "video/mp2t");
+                    else Serve(request, response, string.Join("/", parts.Skip(3)), Samples[".ts"], "video/mp2t");
                     return;
                 }
                 string stream = parts.Length == 5 ? parts[3] : id;
                 bool known = kind == "series" ? Episode(stream) != null : (kind == "live" || kind == "movie") && Find(kind == "live" ? "live" : "movies", "stream_id", stream) != null;
                 int segment;
+                byte[] sample;
                 if (!known || parts.Length > 5) Send(response, 404, new { error = "not_found" });
                 else if (parts.Length == 5) {
-                    if (ext == ".ts" && int.TryParse(id, out segment) && segment >= 0 && (kind == "live" || segment < VodSegments)) Serve(request, response, kind + "/" + stream + "/" + segment, 65536, "video/mp2t");
+                    if (ext == ".ts" && int.TryParse(id, out segment) && segment >= 0 && (kind == "live" || segment < VodSegments)) Serve(request, response, kind + "/" + stream + "/" + segment, Quarter(segment), "video/mp2t");
                     else Send(response, 404, new { error = "not_found" });
                 } else if (ext == ".m3u8") Playlist(response, kind == "live", stream);
-                else Serve(request, response, kind + "/" + stream, kind == "live" ? 131072 : 262144, ext == ".ts" ? "video/mp2t" : ext == ".mkv" ? "video/x-matroska" : "video/mp4");
+                else if (Samples.TryGetValue(ext, out sample)) Serve(request, response, kind + "/" + stream, sample, ext == ".ts" ? "video/mp2t" : ext == ".mkv" ? "video/x-matroska" : "video/mp4");
+                else Send(response, 404, new { error = "not_found" });
             } finally {
                 active.AddOrUpdate(username, 0, (k, v) => v - 1);
             }
@@ -223,10 +233,10 @@ namespace Stubs
 
         static void Playlist(HttpListenerResponse response, bool live, string stream)
         {
-            long first = live ? Unix(DateTime.UtcNow) / 10 : 0;
-            var text = new StringBuilder("#EXTM3U\n#EXT-X-VERSION:3\n#EXT-X-TARGETDURATION:10\n#EXT-X-MEDIA-SEQUENCE:" + first + "\n");
+            long first = live ? Unix(DateTime.UtcNow) / SegmentSeconds : 0;
+            var text = new StringBuilder("#EXTM3U\n#EXT-X-VERSION:3\n#EXT-X-TARGETDURATION:" + SegmentSeconds + "\n#EXT-X-MEDIA-SEQUENCE:" + first + "\n");
             if (!live) text.Append("#EXT-X-PLAYLIST-TYPE:VOD\n");
-            for (long i = first; i < first + (live ? 3 : VodSegments); i++) text.Append("#EXTINF:10.0,\n" + stream + "/" + i + ".ts\n");
+            for (long i = first; i < first + (live ? 3 : VodSegments); i++) text.Append("#EXTINF:" + SegmentSeconds + ".0,\n" + stream + "/" + i + ".ts\n");
             if (!live) text.Append("#EXT-X-ENDLIST\n");
             Write(response, 200, "application/vnd.apple.mpegurl", Encoding.UTF8.GetBytes(text.ToString()));
         }
@@ -238,12 +248,51 @@ namespace Stubs
             return hash;
         }
 
-        // The same name always gives the same bytes and length, so validators stay stable across runs.
-        static void Serve(HttpListenerRequest request, HttpListenerResponse response, string name, int size, string type)
+        // Segment i plays quarter i % 4 of the sample, cut at its 188-byte packets. Past the first
+        // round, its clock (PCR, PTS and DTS, in 90 kHz ticks) runs on by a sample's length a round,
+        // so a live stream's time never goes back.
+        static byte[] Quarter(long segment)
         {
-            uint state = Hash(name) | 1; long length = size + state % 4096;
-            var body = new byte[length];
-            for (int i = 0; i < body.Length; i++) { state ^= state << 13; state ^= state >> 17; state ^= state << 5; body[i] = (byte)state; }
+            var sample = Samples[".ts"];
+            long packets = sample.Length / 188, quarter = segment % VodSegments, shift = segment / VodSegments * VodSegments * SegmentSeconds * 90000L;
+            long from = quarter * packets / VodSegments * 188, to = (quarter + 1) * packets / VodSegments * 188;
+            var piece = new byte[to - from];
+            Array.Copy(sample, from, piece, 0, piece.Length);
+            for (int p = 0; shift > 0 && p < piece.Length; p += 188) Restamp(piece, p, shift);
+            return piece;
+        }
+
+        static void Restamp(byte[] b, int p, long shift)
+        {
+            int field = b[p + 3] >> 4 & 3, payload = p + 4;
+            if ((field & 2) != 0) {
+                // A PCR's 33-bit base fills bytes 6 to 9 and the top bit of byte 10.
+                if (b[p + 4] > 0 && (b[p + 5] & 0x10) != 0) {
+                    long pcr = ((long)b[p + 6] << 25 | (long)b[p + 7] << 17 | (long)b[p + 8] << 9 | (long)b[p + 9] << 1 | (long)b[p + 10] >> 7) + shift;
+                    b[p + 6] = (byte)(pcr >> 25); b[p + 7] = (byte)(pcr >> 17); b[p + 8] = (byte)(pcr >> 9); b[p + 9] = (byte)(pcr >> 1);
+                    b[p + 10] = (byte)((pcr & 1) << 7 | b[p + 10] & 0x7F);
+                }
+                payload += 1 + b[p + 4];
+            }
+            // A packet that starts a PES carries its header first: the PTS, then the DTS when flagged.
+            if ((b[p + 1] & 0x40) == 0 || (field & 1) == 0 || payload + 19 > p + 188 || b[payload] != 0 || b[payload + 1] != 0 || b[payload + 2] != 1) return;
+            int flags = b[payload + 7] >> 6;
+            if (flags >= 2) Stamp(b, payload + 9, shift);
+            if (flags == 3) Stamp(b, payload + 14, shift);
+        }
+
+        // A 33-bit PES timestamp in 5 bytes: 3, 15 and 15 bits, each followed by a marker bit.
+        static void Stamp(byte[] b, int at, long shift)
+        {
+            long t = ((long)(b[at] >> 1 & 7) << 30 | (long)b[at + 1] << 22 | (long)(b[at + 2] >> 1) << 15 | (long)b[at + 3] << 7 | (long)(b[at + 4] >> 1)) + shift;
+            b[at] = (byte)(b[at] & 0xF1 | t >> 29 & 0xE);
+            b[at + 1] = (byte)(t >> 22); b[at + 2] = (byte)(t >> 14 | 1); b[at + 3] = (byte)(t >> 7); b[at + 4] = (byte)(t << 1 | 1);
+        }
+
+        // The ETag comes from the name and the length, so validators stay stable across runs.
+        static void Serve(HttpListenerRequest request, HttpListenerResponse response, string name, byte[] body, string type)
+        {
+            long length = body.Length;
             string etag = "\"" + Hash(name).ToString("x8") + "-" + length + "\"", range = request.Headers["Range"], ifRange = request.Headers["If-Range"];
             response.AddHeader("Accept-Ranges", "bytes"); response.AddHeader("ETag", etag); response.AddHeader("Last-Modified", Modified);
             long from = 0, to = length - 1; int status = 200;

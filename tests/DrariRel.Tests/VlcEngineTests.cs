@@ -7,8 +7,12 @@ using Xunit;
 
 namespace DrariRel.Tests
 {
+    [Collection("StandIns")]
     public class VlcEngineTests
     {
+        readonly StandIns servers;
+        public VlcEngineTests(StandIns servers) { this.servers = servers; }
+
         // No window and no sound device here: LibVLC draws and plays into dummy outputs.
         static LibVLC Runtime() { Core.Initialize(); return new LibVLC("--aout=adummy", "--vout=vdummy"); }
 
@@ -64,6 +68,20 @@ namespace DrariRel.Tests
                 Until(() => engine.State == PlaybackState.Stopped, "stopped");
             }
             File.Delete(file);
+        }
+
+        [Fact]
+        public void VlcEngine_PlaysAProviderMovieAndAnHlsEpisode()
+        {
+            var client = new XtreamClient(servers.Account());
+            using (var runtime = Runtime())
+                foreach (var entry in new[] { new Entry { Kind = "movie", Id = "202", Extension = "mkv" }, new Entry { Kind = "episode", Id = "3011", Extension = "m3u8" } })
+                    using (var engine = new VlcEngine(runtime, IntPtr.Zero, 500))
+                    {
+                        engine.Play(client.StreamUrl(entry));
+                        Until(() => engine.State == PlaybackState.Playing && engine.Length > 7000, entry.Extension + " playing with its length");
+                        Until(() => engine.Time > 500, entry.Extension + " time moves");
+                    }
         }
 
         [Fact]

@@ -118,7 +118,7 @@ namespace DrariRel.Tests
                     Assert.StartsWith(servers.Provider.Url + "/" + (entry.Kind == "episode" ? "series" : entry.Kind == "archive" ? "timeshift" : entry.Kind) + "/demo/demo123/", url);
                     using (var response = await http.GetAsync(url)) {
                         Assert.True(response.IsSuccessStatusCode, url);
-                        Assert.True((await response.Content.ReadAsByteArrayAsync()).Length > 100000, url);
+                        Assert.NotEmpty(await response.Content.ReadAsByteArrayAsync());
                     }
                 }
             }
