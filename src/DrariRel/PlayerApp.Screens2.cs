@@ -130,6 +130,7 @@ namespace DrariRel
                 var stopped = slot;
                 slot = null;
                 label.Text = L("Screen ") + (index + 1);
+                Icons.Set(playButton, "play", L("Play"));
                 SavePosition(stopped);
                 SaveState();
                 // The heard screen keeps its sound although the list shifts.
