@@ -182,16 +182,17 @@ namespace RopingServer
             var edge = new JsonObject { ["latestHeaderScore"] = cowboy["HeaderScore"]?.DeepClone() ?? 0, ["latestHeelerScore"] = cowboy["HeelerScore"]?.DeepClone() ?? 0 };
             foreach (var side in new[] { "headerStats", "heelerStats" })
             {
+                var header = side == "headerStats";
                 JsonObject Zero() => new JsonObject
                 {
-                    ["isHeader"] = side == "headerStats", ["totalEntries"] = 0, ["roundSteersChased"] = new JsonArray(0, 0, 0, 0),
+                    ["isHeader"] = header, ["totalEntries"] = 0, ["roundSteersChased"] = new JsonArray(0, 0, 0, 0),
                     ["roundSteersCaught"] = new JsonArray(0, 0, 0, 0), ["roundTotalTime"] = new JsonArray(0.0, 0.0, 0.0, 0.0)
                 };
                 var own = Zero();
                 own["cowboyId"] = cowboy["MasterCowboyID"].DeepClone();
                 edge[side] = new JsonObject
                 {
-                    ["masterCowboyId"] = cowboy["MasterCowboyID"].DeepClone(), ["isHeader"] = side == "headerStats", ["totalEntries"] = 0,
+                    ["masterCowboyId"] = cowboy["MasterCowboyID"].DeepClone(), ["isHeader"] = header, ["totalEntries"] = 0,
                     ["totalEvents"] = 0, ["indStats"] = own, ["allStats"] = field?[side]?["allStats"]?.DeepClone() ?? Zero()
                 };
             }

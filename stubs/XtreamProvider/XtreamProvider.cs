@@ -2,10 +2,11 @@
 // category and stream lists, series and movie information, catch-up listings) and serves the
 // live, movie, series and timeshift stream paths, all from provider.json and one real sample it
 // holds: 8 seconds of H.264 test pattern and AAC tone, as sample.ts, sample.mp4 and sample.mkv, the
-// containers the paths' extensions name (other extensions are not found). Media answers Range requests (206, Content-Range, ETag and
-// Last-Modified); an .m3u8 path gives an HLS playlist whose segments are the sample's quarters, in
-// order (VOD playlists hold the four and end with #EXT-X-ENDLIST; live ones slide over them as the
-// clock runs, each round's timestamps moved on by the sample's length). Bound to 127.0.0.1 only.
+// containers the paths' extensions name (other extensions are not found). Media answers Range
+// requests (206, Content-Range, ETag and Last-Modified); an .m3u8 path gives an HLS playlist whose
+// segments are the sample's quarters, in order (VOD playlists hold the four and end with
+// #EXT-X-ENDLIST; live ones slide over them as the clock runs, each round's timestamps moved on by
+// the sample's length). Bound to 127.0.0.1 only.
 // Command line: mono XtreamProvider.exe [port]   (default 8080)
 using System;
 using System.Collections.Concurrent;
@@ -24,7 +25,8 @@ namespace Stubs
     public sealed class XtreamProvider
     {
         const int VodSegments = 4, SegmentSeconds = 2;
-        static readonly Dictionary<string, byte[]> Samples = new[] { ".ts", ".mp4", ".mkv" }.ToDictionary(e => e, e => Resource("sample" + e));
+        static readonly Dictionary<string, string> Types = new Dictionary<string, string> { { ".ts", "video/mp2t" }, { ".mp4", "video/mp4" }, { ".mkv", "video/x-matroska" } };
+        static readonly Dictionary<string, byte[]> Samples = Types.Keys.ToDictionary(e => e, e => Resource("sample" + e));
         static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
         static readonly string Modified = new DateTime(2024, 1, 1, 0, 0, 0, DateTimeKind.Utc).ToString("R");
         readonly JavaScriptSerializer json = new JavaScriptSerializer();
@@ -224,7 +226,7 @@ namespace Stubs
                     if (ext == ".ts" && int.TryParse(id, out segment) && segment >= 0 && (kind == "live" || segment < VodSegments)) Serve(request, response, kind + "/" + stream + "/" + segment, Quarter(segment), "video/mp2t");
                     else Send(response, 404, new { error = "not_found" });
                 } else if (ext == ".m3u8") Playlist(response, kind == "live", stream);
-                else if (Samples.TryGetValue(ext, out sample)) Serve(request, response, kind + "/" + stream, sample, ext == ".ts" ? "video/mp2t" : ext == ".mkv" ? "video/x-matroska" : "video/mp4");
+                else if (Samples.TryGetValue(ext, out sample)) Serve(request, response, kind + "/" + stream, sample, Types[ext]);
                 else Send(response, 404, new { error = "not_found" });
             } finally {
                 active.AddOrUpdate(username, 0, (k, v) => v - 1);
