@@ -94,6 +94,7 @@ namespace edge.Tests
         [Fact]
         public void AfterLogoutTheNextCowboyStartsWithoutTheOldMatchesAndGetsStats()
         {
+            RDMatchCowboyInfo.ClaimRoping = null;
             var controller = Host.TestDrive();
             var find = (FindRopingsVM)Press(controller, h => h.FindRopingsButton).BindingContext;
             Host.Until(() => !find.IsBusy);
