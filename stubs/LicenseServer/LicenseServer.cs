@@ -28,17 +28,8 @@ namespace Stubs
 
         public string Start(int port)
         {
-            listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            listener.Start();
+            listener = HttpStandIn.Listen(port, Handle);
             Url = "http://127.0.0.1:" + port;
-            new Thread(() => {
-                while (true) {
-                    HttpListenerContext context;
-                    try { context = listener.GetContext(); } catch { return; }
-                    ThreadPool.QueueUserWorkItem(_ => Handle(context));
-                }
-            }) { IsBackground = true }.Start();
             return Url;
         }
 
@@ -72,8 +63,7 @@ namespace Stubs
                     try { if (!(new JavaScriptSerializer().DeserializeObject(body) is System.Collections.Generic.Dictionary<string, object>)) throw new ArgumentException(); } catch (ArgumentException) { refusal = new object[] { null, 400, "invalid_request" }; }
                 }
                 byte[] answer = Encoding.UTF8.GetBytes(new JavaScriptSerializer().Serialize(new { error = refusal[2] }));
-                response.StatusCode = (int)refusal[1]; response.ContentType = "application/json"; response.ContentLength64 = answer.Length;
-                response.OutputStream.Write(answer, 0, answer.Length);
+                HttpStandIn.Write(response, (int)refusal[1], "application/json", answer);
             } catch { response.StatusCode = 500; } finally {
                 try { response.Close(); } catch { }
             }

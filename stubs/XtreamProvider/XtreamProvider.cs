@@ -57,17 +57,8 @@ namespace Stubs
 
         public string Start(int port)
         {
-            listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            listener.Start();
+            listener = HttpStandIn.Listen(port, Handle);
             Url = "http://127.0.0.1:" + port;
-            new Thread(() => {
-                while (true) {
-                    HttpListenerContext context;
-                    try { context = listener.GetContext(); } catch { return; }
-                    ThreadPool.QueueUserWorkItem(_ => Handle(context));
-                }
-            }) { IsBackground = true }.Start();
             return Url;
         }
 
@@ -240,7 +231,7 @@ namespace Stubs
             if (!live) text.Append("#EXT-X-PLAYLIST-TYPE:VOD\n");
             for (long i = first; i < first + (live ? 3 : VodSegments); i++) text.Append("#EXTINF:" + SegmentSeconds + ".0,\n" + stream + "/" + i + ".ts\n");
             if (!live) text.Append("#EXT-X-ENDLIST\n");
-            Write(response, 200, "application/vnd.apple.mpegurl", Encoding.UTF8.GetBytes(text.ToString()));
+            HttpStandIn.Write(response, 200, "application/vnd.apple.mpegurl", Encoding.UTF8.GetBytes(text.ToString()));
         }
 
         static uint Hash(string text)
@@ -304,7 +295,7 @@ namespace Stubs
                 else { from = long.Parse(m.Groups[1].Value); if (m.Groups[2].Length > 0) to = Math.Min(to, long.Parse(m.Groups[2].Value)); }
                 if (from > to) {
                     response.AddHeader("Content-Range", "bytes */" + length);
-                    Write(response, 416, type, new byte[0]);
+                    HttpStandIn.Write(response, 416, type, new byte[0]);
                     return;
                 }
                 status = 206; response.AddHeader("Content-Range", "bytes " + from + "-" + to + "/" + length);
@@ -313,12 +304,6 @@ namespace Stubs
             if (request.HttpMethod != "HEAD") response.OutputStream.Write(body, (int)from, (int)(to - from + 1));
         }
 
-        void Send(HttpListenerResponse response, int status, object answer) { Write(response, status, "application/json", Encoding.UTF8.GetBytes(json.Serialize(answer))); }
-
-        static void Write(HttpListenerResponse response, int status, string type, byte[] body)
-        {
-            response.StatusCode = status; response.ContentType = type; response.ContentLength64 = body.Length;
-            response.OutputStream.Write(body, 0, body.Length);
-        }
+        void Send(HttpListenerResponse response, int status, object answer) { HttpStandIn.Write(response, status, "application/json", Encoding.UTF8.GetBytes(json.Serialize(answer))); }
     }
 }
