@@ -49,8 +49,10 @@ namespace edge
         public void InitializeModel()
         {
             if (database == null)
+            {
                 database = new EdgeDatabase(DependencyService.Get<IFileHelper>().GetLocalFilePath("edge.db3"));
-            database.SetupTables();
+                database.SetupTables();
+            }
             AcceptTerms = database.LoadAcceptTerms();
             Registration = database.LoadRegistration();
             LoadLogin();

@@ -4,20 +4,17 @@ using Xamarin.Forms;
 namespace edge.Controller
 {
     /// <summary>
-    /// The views pushed by the controller; Page shows the top one.
+    /// The views pushed by the controller.
     /// </summary>
     public class ViewStack
     {
         readonly Stack<ContentView> views = new Stack<ContentView>();
-
-        public ContentPage Page { get; } = new ContentPage();
 
         public ContentView Top => views.Count > 0 ? views.Peek() : null;
 
         public void Push(ContentView view)
         {
             views.Push(view);
-            Page.Content = view;
         }
 
         /// <summary>
@@ -25,17 +22,12 @@ namespace edge.Controller
         /// </summary>
         public ContentView Pop()
         {
-            if (views.Count == 0)
-                return null;
-            var view = views.Pop();
-            Page.Content = Top;
-            return view;
+            return views.Count == 0 ? null : views.Pop();
         }
 
         public void Clear()
         {
             views.Clear();
-            Page.Content = null;
         }
     }
 }
