@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using Stubs;
 using Xunit;
 
@@ -15,24 +14,19 @@ namespace DrariRel.Tests
     {
         public readonly XtreamProvider Provider = new XtreamProvider();
         public readonly LicenseServer License = new LicenseServer();
-        readonly HttpListener other = new HttpListener();
+        readonly HttpListener other;
         public readonly string Other;
 
         public StandIns()
         {
             Provider.Start(FreePort());
             Environment.SetEnvironmentVariable("EDGE_LICENSE_SERVER", License.Start(FreePort()));
-            Other = "http://127.0.0.1:" + FreePort();
-            other.Prefixes.Add(Other + "/");
-            other.Start();
-            new Thread(() => {
-                while (true) {
-                    HttpListenerContext c;
-                    try { c = other.GetContext(); } catch { return; }
-                    byte[] body = Encoding.UTF8.GetBytes(c.Request.Url.AbsolutePath.StartsWith("/json/") ? "{\"status\":\"ok\"}" : "<html><body>Welcome</body></html>");
-                    c.Response.OutputStream.Write(body, 0, body.Length); c.Response.Close();
-                }
-            }) { IsBackground = true }.Start();
+            int port = FreePort();
+            Other = "http://127.0.0.1:" + port;
+            other = HttpStandIn.Listen(port, c => {
+                byte[] body = Encoding.UTF8.GetBytes(c.Request.Url.AbsolutePath.StartsWith("/json/") ? "{\"status\":\"ok\"}" : "<html><body>Welcome</body></html>");
+                c.Response.OutputStream.Write(body, 0, body.Length); c.Response.Close();
+            });
         }
 
         public Account Account(string password = "demo123")

@@ -11,13 +11,13 @@ namespace edge.Tests
     // The login view at the bottom of the view stack and what it leads to.
     public class AccountTests
     {
-        static LoginVM Login(App app) => (LoginVM)App.Controller.ViewStack.Top.BindingContext;
+        static LoginVM Login() => (LoginVM)App.Controller.ViewStack.Top.BindingContext;
 
         [Fact]
         public void LoginWithGoodPasswordShowsHome()
         {
-            var app = Host.Start();
-            var vm = Login(app);
+            Host.Start();
+            var vm = Login();
             vm.UserName = "sam";
             vm.Password = "lariat";
             vm.OnLoginCommand.Execute(null);
@@ -32,9 +32,8 @@ namespace edge.Tests
         [Fact]
         public void LoginRefusedAlertsAndStays()
         {
-            var app = Host.Start();
-            HostPlatform.Alerts.Clear();
-            var vm = Login(app);
+            Host.Start();
+            var vm = Login();
             vm.UserName = "sam";
             vm.Password = "wrong";
             vm.OnLoginCommand.Execute(null);
@@ -56,8 +55,8 @@ namespace edge.Tests
         [Fact]
         public void SignUpStaysDisabledUntilPasswordsMatch()
         {
-            var app = Host.Start();
-            Login(app).OnSignUpCommand.Execute(null);
+            Host.Start();
+            Login().OnSignUpCommand.Execute(null);
             var view = (RegisterView)Host.Top(App.Controller);
             var vm = (RegisterVM)view.BindingContext;
             var register = ((StackLayout)((ScrollView)view.Content).Content).Children.OfType<Button>().First(b => b.Text == "Register");
@@ -79,8 +78,8 @@ namespace edge.Tests
         [Fact]
         public void FollowLiveRopingsShowsTheList()
         {
-            var app = Host.Start();
-            Login(app).OnFollowLiveRopingsCommand.Execute(null);
+            Host.Start();
+            Login().OnFollowLiveRopingsCommand.Execute(null);
             var vm = (LiveRopingsVM)App.Controller.ViewStack.Top.BindingContext;
             Host.Until(() => !vm.IsBusy);
             Assert.Equal(3, vm.LiveRopings.Count);
@@ -90,7 +89,6 @@ namespace edge.Tests
         public void LogoutForgetsTheLoginAndReturnsToLogin()
         {
             var controller = Host.TestDrive();
-            HostPlatform.Alerts.Clear();
             ((HomeVM)controller.ViewStack.Top.BindingContext).OnLogOutCommand.Execute(null);
 
             Assert.Equal("Logout: Are you sure you want to log out?", HostPlatform.Alerts.Single());

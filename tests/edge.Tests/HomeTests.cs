@@ -64,7 +64,6 @@ namespace edge.Tests
         [Fact]
         public void FindRopingsListsMatchesAndAClaimReachesTheServer()
         {
-            RDMatchCowboyInfo.ClaimRoping = null;
             var controller = Host.TestDrive();
             var vm = (FindRopingsVM)Press(controller, h => h.FindRopingsButton).BindingContext;
             Host.Until(() => !vm.IsBusy);
@@ -94,7 +93,6 @@ namespace edge.Tests
         [Fact]
         public void AfterLogoutTheNextCowboyStartsWithoutTheOldMatchesAndGetsStats()
         {
-            RDMatchCowboyInfo.ClaimRoping = null;
             var controller = Host.TestDrive();
             var find = (FindRopingsVM)Press(controller, h => h.FindRopingsButton).BindingContext;
             Host.Until(() => !find.IsBusy);

@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using edge;
 using edge.Controller;
+using edge.Model;
 using edge.ViewModel;
 using FormsPlatform;
 using Xamarin.Forms;
@@ -19,7 +20,8 @@ namespace edge.Tests
         public string GetLocalFilePath(string fileName) => Path.Combine(Folder, fileName);
     }
 
-    // Starts the app the way a phone does, on a fresh database, against one roping server.
+    // Starts the app the way a phone does, on a fresh database, against one roping server, with no
+    // alert or claim hook left from an earlier test.
     static class Host
     {
         public static readonly RopingServer.RopingServer Server = new RopingServer.RopingServer(RopingServer.RopingServer.FreePort());
@@ -27,6 +29,7 @@ namespace edge.Tests
         public static App Start(bool termsAccepted = true)
         {
             HostPlatform.Init();
+            RDMatchCowboyInfo.ClaimRoping = null;
             PrimaryModel.ServerAddress = Server.Address;
             var files = new FileHelper();
             Directory.CreateDirectory(files.Folder);
@@ -35,6 +38,7 @@ namespace edge.Tests
                 new EdgeDatabase(files.GetLocalFilePath("edge.db3")).SaveAcceptTerms(new AcceptTerms() { AcceptTermsID = 1 });
             var app = new App();
             HostPlatform.LoadApplication(app);
+            HostPlatform.Alerts.Clear();
             return app;
         }
 

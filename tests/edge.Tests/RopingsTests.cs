@@ -32,7 +32,6 @@ namespace edge.Tests
         public void DisagreeingAlertsAndKeepsTheTerms()
         {
             var app = Host.Start(termsAccepted: false);
-            HostPlatform.Alerts.Clear();
             Terms(app).OnDisagreeCommand.Execute(null);
 
             Assert.Equal("Terms of Use: You cannot use this application without agreeing to the terms of use", HostPlatform.Alerts.Single());
