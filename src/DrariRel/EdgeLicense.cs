@@ -54,7 +54,7 @@ namespace DrariRel {
             // The file is encrypted for the current Windows user. A file from another user, or one
             // that is corrupt or unreadable, is discarded and the state starts fresh. The
             // decrypted bytes are cleared after parsing.
-            try { if (File.Exists(file)) { byte[] b = ProtectedData.Unprotect(File.ReadAllBytes(file), null, DataProtectionScope.CurrentUser); try { saved = Json.Serializer().Deserialize<ActivationState>(Encoding.UTF8.GetString(b)); } finally { Array.Clear(b, 0, b.Length); } } } catch { saved = null; }
+            try { if (File.Exists(file)) saved = Vault.Read<ActivationState>(file); } catch { saved = null; }
             // A fresh state gets a new random secret and the current time as LastClock. Any
             // earlier token and code are lost.
             if (saved == null || string.IsNullOrEmpty(saved.Secret)) saved = new ActivationState { Secret = RandomValue(), LastClock = UtcNow };
@@ -88,11 +88,9 @@ namespace DrariRel {
             // LastClock only ever moves forward. It is the reference point for detecting a clock
             // rolled back.
             saved.LastClock = Math.Max(saved.LastClock, UtcNow);
-            byte[] data = Encoding.UTF8.GetBytes(Json.Serializer().Serialize(saved)), protect = ProtectedData.Protect(data, null, DataProtectionScope.CurrentUser);
-            Array.Clear(data, 0, data.Length); Directory.CreateDirectory(Path.GetDirectoryName(file)); File.WriteAllBytes(file + ".tmp", protect);
-            // The state is written to a temporary file first and then swapped in, so a failed
-            // write never leaves a truncated activation.bin behind.
-            if (File.Exists(file)) File.Replace(file + ".tmp", file, null); else File.Move(file + ".tmp", file);
+            // Vault writes a temporary file first and then swaps it in, so a failed write never
+            // leaves a truncated activation.bin behind.
+            Vault.Write(file, saved);
         }
         public async Task<bool> Ensure(bool force = false) {
             // Direct and manual transactions are operator-managed: never consume a shared device trial.
