@@ -168,9 +168,8 @@ if(target!=null){
  if(single)actions.Children.Add(Button(L("Play"),()=>OpenEntry(target),true));
  if(single){var download=Button(A("Download to watch offline","تحميل للمشاهدة دون اتصال"),()=>StartDownload(target),false);BindDownloadButton(download,target,false);actions.Children.Add(download);}
  if(!single&&episodeSequence!=null&&episodeSequence.Count>0){
-  // Continue plays the episode after the last one finished in saved, the history of this account
-  // (or of the local library). Otherwise playback starts from the first entry.
-  var continueWatching=episodeSequence.AfterLast(saved.History.Where(record=>record.Completed).Select(record=>record.Entry));
+  // Continue plays ContinueEpisode. Otherwise playback starts from the first entry.
+  var continueWatching=ContinueEpisode();
   var firstLabel=continueWatching!=null?L("Continue"):L("Play first");
   var firstTarget=continueWatching??episodeSequence.Entries.First();
 

@@ -64,11 +64,10 @@ public sealed partial class PlayerApp {
         if(!paid || license.Claims.plan!="lifetime")
             actions.Children.Add(WizardButton(paid ? A("Renew subscription", "تجديد الاشتراك") : A("Review / submit a request", "مراجعة أو إرسال طلب"), () => { checkoutConfig=null; ShowActivation(0,false); return Task.FromResult(0); }, !active));
         actions.Children.Add(WizardButton(A("Refresh status", "تحديث الحالة"), async () => {
-            if(actionLoading!=null)actionLoading.Visibility=Visibility.Visible;
             SetBusy(true);
             try { await VerifyStoredLicense(); }
             catch { Error(A("Could not check the subscription. Check your connection.", "تعذر التحقق من الاشتراك. راجع اتصالك.")); }
-            finally { SetBusy(false); if(actionLoading!=null)actionLoading.Visibility=Visibility.Collapsed; }
+            finally { SetBusy(false); }
         }, false));
         // Shared spacing is applied after all buttons are added, so it covers whichever subset was
         // created.
@@ -107,12 +106,12 @@ public sealed partial class PlayerApp {
                 // The limit of 3 to 1000 characters after trimming matches the field's 1000
                 // character cap.
                 if(text.Length<3 || text.Length>1000){ feedback.Text=A("Write a message of 3 to 1,000 characters.","اكتب رسالة من 3 إلى 1000 حرف."); return; }
-                if(actionLoading!=null)actionLoading.Visibility=Visibility.Visible; SetBusy(true); send.IsEnabled=false;
+                SetBusy(true); send.IsEnabled=false;
                 // The draft field is cleared only after the POST succeeds. Re-verifying the
                 // license refreshes the displayed status.
                 try { await license.SendFollowup(text); message.Text=""; feedback.Text=A("Message sent.","تم إرسال الرسالة."); await VerifyStoredLicense(); }
                 catch(Exception ex){ feedback.Text=SubscriptionMessageError(ex.Message.Replace("remote_error:","")); message.IsEnabled=true; send.IsEnabled=message.Text.Trim().Length>=3; }
-                finally { SetBusy(false); if(actionLoading!=null)actionLoading.Visibility=Visibility.Collapsed; }
+                finally { SetBusy(false); }
             };
             send=WizardButton(A("Send message","إرسال الرسالة"), sendMessage); send.Tag="send-subscription-message";
             // The initial enabled state is set from the draft text, because TextChanged does not
@@ -260,13 +259,13 @@ public sealed partial class PlayerApp {
             Func<Task> send = async()=>{
                 var text=field.Text.Trim(); submitFeedback.Text="";
                 if(text.Length<3 || text.Length>1000){ submitFeedback.Text=A("Write a message of 3 to 1,000 characters.","اكتب رسالة من 3 إلى 1000 حرف."); return; }
-                if(actionLoading!=null)actionLoading.Visibility=Visibility.Visible; SetBusy(true); sendButton.IsEnabled=false;
+                SetBusy(true); sendButton.IsEnabled=false;
                 try {
                     // SubmitReferralPayout redraws the body with the new payout request and reports its own failures
                     // under the field, where the button is enabled again.
                     await SubmitReferralPayout(r,body,field,submitFeedback); sendButton.IsEnabled=true;
                 } catch(Exception ex) { submitFeedback.Text=ReferralError(ex.Message.Replace("remote_error:","")); sendButton.IsEnabled=true; }
-                finally { SetBusy(false); if(actionLoading!=null)actionLoading.Visibility=Visibility.Collapsed; }
+                finally { SetBusy(false); }
             };
             sendButton=WizardButton(A("Send payout request","إرسال طلب صرف المكافأة"),send,true); sendButton.Tag="send-reward-request";
             // Sending starts disabled while loading or after a load error. TextChanged below

@@ -256,21 +256,23 @@ namespace DrariRel
             // Clearing mainSlot first makes handlers that check it return early while the old
             // engines are still shutting down.
             mainSlot = null;
-            foreach (var item in all)
+            foreach (var item in all) await Release(item);
+        }
+
+        async Task Release(VideoSlot item)
+        {
+            if (item.Engine != null)
             {
-                if (item.Engine != null)
-                {
-                    var engine = item.Engine;
-                    // libVLC tears its native player down synchronously:
-                    // run it off the UI thread so no frame waits for that work. The
-                    // HwndHost child is still destroyed on the UI thread.
-                    await Task.Run(() => engine.Dispose());
-                }
-                // The host is disposed before its surface, and both on the UI thread after the
-                // engine has finished.
-                item.Host.Dispose();
-                item.Surface.Dispose();
+                var engine = item.Engine;
+                // libVLC tears its native player down synchronously:
+                // run it off the UI thread so no frame waits for that work. The
+                // HwndHost child is still destroyed on the UI thread.
+                await Task.Run(() => engine.Dispose());
             }
+            // The host is disposed before its surface, and both on the UI thread after the
+            // engine has finished.
+            item.Host.Dispose();
+            item.Surface.Dispose();
         }
     }
 }

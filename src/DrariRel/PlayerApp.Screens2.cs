@@ -139,9 +139,7 @@ namespace DrariRel
                 activeAudio = Math.Max(0, slots.IndexOf(heard));
                 ApplyVolumes();
                 video.Children.Remove(stopped.Host);
-                if (stopped.Engine != null) { var engine = stopped.Engine; await Task.Run(() => engine.Dispose()); }
-                stopped.Host.Dispose();
-                stopped.Surface.Dispose();
+                await Release(stopped);
             }));
             bar.Children.Add(label);
             Put(cell, bar, 1);
@@ -153,9 +151,15 @@ namespace DrariRel
         /// and slot 1 its second, the program's only video slots besides the player's one. A series
         /// plays the episode its Continue or Play first button would.
         /// </summary>
+        /// <summary>
+        /// The episode after the last one finished in saved, the history of this account (or of
+        /// the local library); null when there is none.
+        /// </summary>
+        Entry ContinueEpisode() { return episodeSequence.AfterLast(saved.History.Where(record => record.Completed).Select(record => record.Entry)); }
+
         async Task PlaySlot(int screen, Entry target)
         {
-            if (target.Kind == "series") target = episodeSequence == null ? null : episodeSequence.AfterLast(saved.History.Where(record => record.Completed).Select(record => record.Entry)) ?? episodeSequence.Entries.FirstOrDefault();
+            if (target.Kind == "series") target = episodeSequence == null ? null : ContinueEpisode() ?? episodeSequence.Entries.FirstOrDefault();
             if (target == null) return;
             await ShowMultiview();
             await multiviewPlay[screen](target);

@@ -312,7 +312,7 @@ namespace DrariRel
         /// </summary>
         async Task Logout()
         {
-            SaveState();
+            // Prepare saves the state while it releases the player.
             await Prepare("login");
             await CloseDownloads();
             if (client != null) { client.Dispose(); client = null; }
