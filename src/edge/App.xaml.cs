@@ -41,12 +41,13 @@ namespace edge
 
             try
             {
-                // Any exception from main-page setup is swallowed here, so startup continues with
-                // whatever page CreateRootPage produced.
+                // Any exception from main-page setup is reported to crash reporting, and startup
+                // continues with whatever page CreateRootPage produced.
                 controller.InitializeMainPage();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Crashes.TrackError(ex);
             }
         }
 

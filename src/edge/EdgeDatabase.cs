@@ -147,6 +147,7 @@ namespace edge
 
                 demoProfile = new CowboyProfile()
                 {
+                    ID = 1,
                     FirstName = "Sam",
                     LastName = "Ridgeway",
                     DayOfBirth = new DateTime(1971, 7, 12),

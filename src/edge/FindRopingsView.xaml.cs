@@ -38,11 +38,11 @@ namespace edge
         private void Switch_Toggled_Yes(object sender, ToggledEventArgs e)
         {
 
-            // The three toggle handlers set OwnThisRoping from whichever switch fired; nothing is
-            // changed when the bound item is not an RDMatchCowboyInfo. The as-cast throws
-            // NullReferenceException if the sender is not a Switch.
+            // The three toggle handlers set OwnThisRoping from whichever switch was switched on;
+            // nothing is changed when the bound item is not an RDMatchCowboyInfo. The as-cast
+            // throws NullReferenceException if the sender is not a Switch.
             var swVm = (sender as Switch).BindingContext as Model.RDMatchCowboyInfo;
-            if (swVm != null)
+            if (swVm != null && e.Value)
             {
                 swVm.OwnThisRoping = Model.OwnRoping.Yes;
             }
@@ -51,7 +51,7 @@ namespace edge
         private void Switch_Toggled_No(object sender, ToggledEventArgs e)
         {
             var swVm = (sender as Switch).BindingContext as Model.RDMatchCowboyInfo;
-            if (swVm != null)
+            if (swVm != null && e.Value)
             {
                 swVm.OwnThisRoping = Model.OwnRoping.No;
             }
@@ -61,7 +61,7 @@ namespace edge
         private void Switch_Toggled_Maybe(object sender, ToggledEventArgs e)
         {
             var swVm = (sender as Switch).BindingContext as Model.RDMatchCowboyInfo;
-            if (swVm != null)
+            if (swVm != null && e.Value)
             {
                 swVm.OwnThisRoping = Model.OwnRoping.Maybe;
             }

@@ -1,5 +1,6 @@
 // Stand-in for the Microsoft App Center SDK (analytics and crash reporting, not served): only the
-// members the app calls. Start records which services were asked for; nothing is sent anywhere.
+// members the app calls. Start records which services were asked for and TrackError the errors
+// handed to it; nothing is sent anywhere.
 using System;
 using System.Collections.Generic;
 
@@ -23,5 +24,13 @@ namespace Microsoft.AppCenter.Analytics
 
 namespace Microsoft.AppCenter.Crashes
 {
-    public static class Crashes { }
+    public static class Crashes
+    {
+        public static List<Exception> TrackedErrors { get; } = new List<Exception>();
+
+        public static void TrackError(Exception exception)
+        {
+            TrackedErrors.Add(exception);
+        }
+    }
 }

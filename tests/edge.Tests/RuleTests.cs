@@ -29,6 +29,10 @@ namespace edge.Tests
             Assert.Equal(1, await db.SaveRegistrationAsync(new Registration() { DeviceName = "first" }));
             Assert.Equal(1, await db.SaveRegistrationAsync(new Registration() { DeviceName = "second" }));
             Assert.Equal("first", (await db.LoadRegistrationAsync()).DeviceName);
+
+            db.SetupDemoData();
+            db.SetupDemoData();
+            Assert.Equal("Sam", db.GetProfile(1).FirstName);
         }
 
         [Fact]
@@ -41,7 +45,7 @@ namespace edge.Tests
             Assert.Equal("R9", info.RopingId);
             Assert.Equal("1st=Smith/Jones 14.1", string.Join(",", info.AverageLeaders.Select(p => p.Position + "=" + p.Team)));
             Assert.Equal("2nd=Ames/Bo", string.Join(",", info.RoundLeaders.Select(p => p.Position + "=" + p.Team)));
-            Assert.Equal("1,1=A,10=C,2=B,2,1=D", string.Join(",", info.RoundLeadersList.Select(x => x is RoundHeader h ? h.Round : ((Place)x).Position + "=" + ((Place)x).Team)));
+            Assert.Equal("1,1=A,2=B,10=C,2,1=D", string.Join(",", info.RoundLeadersList.Select(x => x is RoundHeader h ? h.Round : ((Place)x).Position + "=" + ((Place)x).Team)));
         }
 
         [Fact]

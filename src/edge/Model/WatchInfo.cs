@@ -127,9 +127,9 @@ namespace edge.Model
                 // A header row comes before each round's places so one flat list can show grouped
                 // sections.
                 RoundLeadersList.Add(new RoundHeader { Round = string.Format("{0}", grouping.Key) });
-                // Positions are ordered as strings, so "10" sorts before "2". A null Place from
-                // GetPlace throws at this point.
-                foreach(Place item in grouping.OrderBy(x=>x.Position))
+                // Positions are ordered by length, then as strings, so "2" sorts before "10". A
+                // null Place from GetPlace throws at this point.
+                foreach(Place item in grouping.OrderBy(x=>x.Position.Length).ThenBy(x=>x.Position))
                 {
                     RoundLeadersList.Add(item);
                 }
