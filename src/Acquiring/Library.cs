@@ -24,7 +24,7 @@ namespace Acquiring
         readonly long Parity = 0;
         readonly long FlowCtrl = 0;
         /// <summary>
-        /// Lets Cancel read an optional member of the dynamic input without a binder error.
+        /// Lets Return and Cancel read an optional member of the dynamic input without a binder error.
         /// Dictionary-backed inputs are checked by key, other objects by public property. A null
         /// input counts as missing.
         /// </summary>
@@ -123,20 +123,20 @@ namespace Acquiring
 			request.CurrencyCode = (string)input.CurrencyCode;
 			request.Amount = (string)input.Amount;
 
-			// Optional fields are copied only when non-empty, so an empty string leaves the packet
-			// field at its default rather than sending a blank.
-			string AuthorizationCodeInput = (string)input.AuthorizationCode;
+			// Optional fields are copied only when present and non-empty, so a missing field or an
+			// empty string leaves the packet field at its default rather than sending a blank.
+			string AuthorizationCodeInput = PropertyExists(input, "AuthorizationCode") ? (string)input.AuthorizationCode : null;
 			if (!String.IsNullOrEmpty(AuthorizationCodeInput) )
 				request.AuthorizationCode = AuthorizationCodeInput;
 
-			string ReferenceNumberInput = (string)input.ReferenceNumber;
+			string ReferenceNumberInput = PropertyExists(input, "ReferenceNumber") ? (string)input.ReferenceNumber : null;
 			if (!String.IsNullOrEmpty(ReferenceNumberInput) )
 				request.ReferenceNumber = ReferenceNumberInput;
 
-			string VoidCreditAmountInput = (string)input.VoidCreditAmount;
+			string VoidCreditAmountInput = PropertyExists(input, "VoidCreditAmount") ? (string)input.VoidCreditAmount : null;
 			if (!String.IsNullOrEmpty(VoidCreditAmountInput) )
 				request.VoidCreditAmount = VoidCreditAmountInput;
-			string VoidCreditCountInput = (string)input.VoidCreditCount;
+			string VoidCreditCountInput = PropertyExists(input, "VoidCreditCount") ? (string)input.VoidCreditCount : null;
 			if (!String.IsNullOrEmpty(VoidCreditCountInput) )
 				request.VoidCreditCount = VoidCreditCountInput;
 
@@ -165,18 +165,17 @@ namespace Acquiring
 			// TerminalTrxID is cast to int and is therefore required. A missing or non-numeric
 			// value throws before the exchange.
 			request.TerminalTrxID = (int)input.TerminalTrxID;
-			// AdditionalAmount is the only field probed with PropertyExists. The other optional
-			// fields are read directly and must exist on the input, even when null.
+			// The optional fields are probed with PropertyExists, so an input may leave them out.
 			if (PropertyExists(input, "AdditionalAmount")) {
                 string AdditionalAmountInput = (string)input.AdditionalAmount;
                 if (!String.IsNullOrEmpty(AdditionalAmountInput)) request.AdditionalAmount = AdditionalAmountInput;
             }
 
-			string AuthorizationCodeInput = (string)input.AuthorizationCode;
+			string AuthorizationCodeInput = PropertyExists(input, "AuthorizationCode") ? (string)input.AuthorizationCode : null;
 			if (!String.IsNullOrEmpty(AuthorizationCodeInput) )
 				request.AuthorizationCode = AuthorizationCodeInput;
 
-			string ReferenceNumberInput = (string)input.ReferenceNumber;
+			string ReferenceNumberInput = PropertyExists(input, "ReferenceNumber") ? (string)input.ReferenceNumber : null;
 			if (!String.IsNullOrEmpty(ReferenceNumberInput) )
 				request.ReferenceNumber = ReferenceNumberInput;
 
