@@ -34,9 +34,9 @@ namespace DrariRel
 
         async Task ShowPlayer(Entry entry, bool restoreFullscreen)
         {
-            // The fullscreen state from before playback started is restored if showing the player
-            // left fullscreen.
-            var restore = fullscreen; await ShowPlayer(entry); if (restore && !fullscreen) { ToggleFullscreen(); }
+            // When the caller asks for it, the fullscreen state from before playback started is
+            // restored if showing the player left fullscreen.
+            var restore = restoreFullscreen && fullscreen; await ShowPlayer(entry); if (restore && !fullscreen) { ToggleFullscreen(); }
         }
 
         async void WatchReportingLoop()

@@ -365,9 +365,9 @@ namespace DrariRel
             Window.FlowDirection = UiText.IsArabic ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
             Window.Language = System.Windows.Markup.XmlLanguage.GetLanguage(UiText.IsArabic ? "ar" : "en");
             var sidebar = C<Border>("Sidebar");
-            // The sidebar divider moves to the edge that faces the content. That is the left edge
-            // in right-to-left layout and the right edge otherwise.
-            sidebar.BorderThickness = UiText.IsArabic ? new Thickness(1, 0, 0, 0) : new Thickness(0, 0, 1, 0);
+            // The sidebar divider faces the content: right-to-left layout mirrors the right edge's
+            // border onto the left edge, so one thickness serves both directions.
+            sidebar.BorderThickness = new Thickness(0, 0, 1, 0);
             C<ComboBox>("LoginLanguage").SelectedIndex = UiText.IsArabic ? 1 : 0;
             UpdateNavigationLabels();
             AutomationProperties.SetName(C<ComboBox>("LoginLanguage"), L("Language"));

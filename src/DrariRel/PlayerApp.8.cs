@@ -23,12 +23,12 @@ namespace DrariRel
             var top = Row();
             if (!inlineLive) top.Children.Add(NavigationBack(UiText.Get("Back to library"), () => ReturnToLibrary()));
             Button saveButton = null;
-            // saveButton is captured by the handler, so Replace always receives the button that is
-            // currently in the tree, not the first one created.
+            // saveButton is captured by the handler, so every click swaps the icon of the button
+            // itself to the favorite state it has just set.
             saveButton = IconButton(saved.Favorite(entry) ? "saved" : "heart", UiText.Get("Toggle favorite"), async () =>
             {
                 await this.ToggleFavorite(entry);
-                saveButton = Replace(saveButton, IconButton(saved.Favorite(entry) ? "saved" : "heart", UiText.Get("Toggle favorite"), () => { return this.ToggleFavorite(entry); }, false));
+                Icons.Set(saveButton, saved.Favorite(entry) ? "saved" : "heart", UiText.Get("Toggle favorite"));
             }, false);
             top.Children.Add(saveButton);
             playerHeader = Header(entry.Name, entry.Kind == "episode" ? EntryDetail(entry) : entry.Kind == "live" ? UiText.Get("LIVE TV") :

@@ -23,7 +23,7 @@ namespace DrariRel {
             var token=request.Token;var categoryTask=client.CategoriesAsync(value=="catchup"?"live":value,token);
             // Both requests run at once; when titles are not searched across all categories, a
             // completed empty list stands in so WhenAll still has two tasks.
-            var titleTask=screen.SearchAllTitles?client.EntriesAsync(value,"",token):Task.FromResult(new List<Entry>());await Task.WhenAll(categoryTask,titleTask);
+            var titleTask=screen.SearchAllTitles?client.EntriesAsync(value=="catchup"?"live":value,"",token):Task.FromResult(new List<Entry>());await Task.WhenAll(categoryTask,titleTask);
             // The token check and the ReferenceEquals check drop results that arrive after another
             // screen was opened, so a slow request cannot fill a screen that is no longer shown.
             token.ThrowIfCancellationRequested();if(!ReferenceEquals(currentLibrary,screen))return;screen.Categories.Add(new Category{Id="",Name=L(value=="live"||value=="catchup"?"All channels":value=="movie"?"All movies":"All series")});

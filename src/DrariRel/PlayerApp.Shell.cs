@@ -199,16 +199,6 @@ namespace DrariRel
         }
 
         /// <summary>
-        /// Puts the new element where the old one stood in its panel and returns it.
-        /// </summary>
-        static T Replace<T>(T old, T next) where T : UIElement
-        {
-            var parent = VisualTreeHelper.GetParent(old) as Panel;
-            if (parent != null) { int index = parent.Children.IndexOf(old); parent.Children.RemoveAt(index); parent.Children.Insert(index, next); }
-            return next;
-        }
-
-        /// <summary>
         /// The title block comes first, a StackPanel with the title and then the subtitle when there
         /// is one; the actions sit at the end of the row.
         /// </summary>
