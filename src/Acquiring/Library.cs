@@ -74,7 +74,7 @@ namespace Acquiring
 
 			ISAPacket request = new SAPacket();
 			ISAPacket response = new SAPacket();
-			request.OperationCode = 26;
+			request.OperationCode = (int)Operations.TEST_CONNECTION;
 			request.TerminalID = (string)input.TerminalID;
 			// BaseTimeout is 180000 ms, 3 minutes, covering one exchange including any time the
 			// terminal waits on the card holder.
@@ -96,7 +96,7 @@ namespace Acquiring
 
 			ISAPacket request = new SAPacket();
 			ISAPacket response = new SAPacket();
-			request.OperationCode = 1;
+			request.OperationCode = (int)Operations.SALE;
 			request.TerminalID = (string)input.TerminalID;
 			request.CurrencyCode = (string)input.CurrencyCode;
 			request.Amount = (string)input.Amount;
@@ -118,7 +118,7 @@ namespace Acquiring
 
 			ISAPacket request = new SAPacket();
 			ISAPacket response = new SAPacket();
-			request.OperationCode = 29;
+			request.OperationCode = (int)Operations.RETURN;
 			request.TerminalID = (string)input.TerminalID;
 			request.CurrencyCode = (string)input.CurrencyCode;
 			request.Amount = (string)input.Amount;
@@ -158,7 +158,7 @@ namespace Acquiring
 
 			ISAPacket request = new SAPacket();
 			ISAPacket response = new SAPacket();
-			request.OperationCode = 4;
+			request.OperationCode = (int)Operations.CANCEL;
 			request.TerminalID = (string)input.TerminalID;
 			request.CurrencyCode = (string)input.CurrencyCode;
 			request.Amount = (string)input.Amount;
@@ -197,7 +197,7 @@ namespace Acquiring
 
 			ISAPacket request = new SAPacket();
 			ISAPacket response = new SAPacket();
-			request.OperationCode = 53;
+			request.OperationCode = (int)Operations.EMERGENCY_CANEL;
 			request.TerminalID = (string)input.TerminalID;
 			request.CurrencyCode = (string)input.CurrencyCode;
 			request.Amount = (string)input.Amount;
@@ -222,7 +222,7 @@ namespace Acquiring
             
 			ISAPacket request = new SAPacket();
 			ISAPacket response = new SAPacket();
-			request.OperationCode = 59;
+			request.OperationCode = (int)Operations.REVISION;
 			request.TerminalID = (string)input.TerminalID;
 			// Settlement may involve a long host session, hence the 15-minute RevisionTimeout.
 			int result = await Task.Run(() => dclink.Exchange(ref request, ref response, RevisionTimeout));
@@ -242,10 +242,10 @@ namespace Acquiring
             
 			ISAPacket request = new SAPacket();
 			ISAPacket response = new SAPacket();
-			request.OperationCode = 63;
+			request.OperationCode = (int)Operations.USER_COMMAND;
 			// Operation 63 is shared by the report and receipt-copy calls. CommandMode2 selects
 			// which one: 20 here, 21 in FullReport, 22 in CheckCopy.
-			request.CommandMode2 = 20;
+			request.CommandMode2 = (int)Operations.SHORT_REPORT;
 			request.TerminalID = (string)input.TerminalID;
 			int result = await Task.Run(() => dclink.Exchange(ref request, ref response, BaseTimeout));
 			if (result != 0){
@@ -265,8 +265,8 @@ namespace Acquiring
             
 			ISAPacket request = new SAPacket();
 			ISAPacket response = new SAPacket();
-			request.OperationCode = 63;
-			request.CommandMode2 = 21;
+			request.OperationCode = (int)Operations.USER_COMMAND;
+			request.CommandMode2 = (int)Operations.FULL_REPORT;
 			request.TerminalID = (string)input.TerminalID;
 			int result = await Task.Run(() => dclink.Exchange(ref request, ref response, BaseTimeout));
 			if (result != 0){
@@ -286,11 +286,11 @@ namespace Acquiring
             
 			ISAPacket request = new SAPacket();
 			ISAPacket response = new SAPacket();
-			request.OperationCode = 63;
+			request.OperationCode = (int)Operations.USER_COMMAND;
 			// Only the receipt copy also sets CommandMode, here to 1. The reports leave it at its
 			// default.
 			request.CommandMode = 1;
-			request.CommandMode2 = 22;
+			request.CommandMode2 = (int)Operations.CHECK_COPY;
 			request.TerminalID = (string)input.TerminalID;
 			int result = await Task.Run(() => dclink.Exchange(ref request, ref response, BaseTimeout));
 			if (result != 0){
