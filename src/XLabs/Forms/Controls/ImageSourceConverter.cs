@@ -34,8 +34,7 @@ namespace XLabs.Forms.Controls
 				// Relative paths, unparsable strings and file URIs all load as files.
 				if (image == null && (!Uri.TryCreate(imageValue, UriKind.Absolute, out uri) || uri.Scheme == "file"))
 				{
-					image = ImageSource.FromFile(imageValue);
-					return image;
+					return ImageSource.FromFile(imageValue);
 				}
 
 				if (image == null) 
