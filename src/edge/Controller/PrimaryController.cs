@@ -254,7 +254,7 @@ namespace edge.Controller
 			    // The selected item must be a LiveRoping; any other parameter gives null and
 			    // RopingKey then throws.
 			    var liveRoping = parameter as LiveRoping;
-			    var page = CreatLiveRopingsPage(liveRoping.RopingKey);
+			    var page = CreateLiveRopingsPage(liveRoping.RopingKey);
 			    (this.rootPage as NavigationPage).PushAsync(page);
 			};
 
@@ -327,7 +327,7 @@ namespace edge.Controller
 	        return view;
 	    }
 
-	    public LiveRopingsPage CreatLiveRopingsPage(string ropingKey)
+	    public LiveRopingsPage CreateLiveRopingsPage(string ropingKey)
 		{
 			var liveRopingsPage = new LiveRopingsPage();
 			var vm = new LiveRopingsVM();
@@ -403,7 +403,7 @@ namespace edge.Controller
 
 		public LiveRopingDetailsView CreateLiveRopingsDetailsView(string ropingKey)
 		{
-			var liveRopingsDeatilsView = new LiveRopingDetailsView();
+			var liveRopingsDetailsView = new LiveRopingDetailsView();
 			var vm = new LiveRopingDetailsVM();
 
 			vm.OnBackCommand.OnExecute = (p) =>
@@ -436,8 +436,8 @@ namespace edge.Controller
 			});
 
 
-			liveRopingsDeatilsView.BindingContext = vm;
-			return liveRopingsDeatilsView;
+			liveRopingsDetailsView.BindingContext = vm;
+			return liveRopingsDetailsView;
 		}
 
 		ContentView CreateSignUpView()
@@ -560,7 +560,7 @@ namespace edge.Controller
 
 		public LiveRopingDetailsPage CreateLiveRopingsDetailsPage(string ropingKey)
 		{
-			var liveRopingsDeatilsPage = new LiveRopingDetailsPage();
+			var liveRopingsDetailsPage = new LiveRopingDetailsPage();
 			var vm = new LiveRopingDetailsVM();
 
 			vm.IsBusy = true;
@@ -590,8 +590,8 @@ namespace edge.Controller
 			});
 
 
-			liveRopingsDeatilsPage.BindingContext = vm;
-			return liveRopingsDeatilsPage;
+			liveRopingsDetailsPage.BindingContext = vm;
+			return liveRopingsDetailsPage;
 		}
 
 		public async Task<ContentPage> CreateResultsChartPage()
