@@ -599,7 +599,7 @@ namespace edge.Controller
 		    var page = new ResultsChartPage();
 
 			var vm = new RatingsVM();
-	        await Model.UpdateLatestRatingTrendData(vm.UpdateTrendData);
+	        await Model.UpdateLatestRatingTrendData(vm.UpdateRatings);
 	        vm.RatingTrendData = Model.RatingTrendData;
 
 			page.BindingContext = vm;
@@ -621,7 +621,7 @@ namespace edge.Controller
                 Device.BeginInvokeOnMainThread(()=> 
                 {
                     RatingsChartVM.RatingTrendData = Model.RatingTrendData;
-                    RatingsChartVM.UpdateTrendData(Model.MyEdge);
+                    RatingsChartVM.UpdateRatings(Model.MyEdge);
                 }); 
             });
 

@@ -15,7 +15,7 @@ namespace edge.ViewModel
 		/// <summary>
 		/// Takes the ratings from the stats; nothing changes while there are none.
 		/// </summary>
-		public void UpdateTrendData(MyEdge edge)
+		public void UpdateRatings(MyEdge edge)
 		{
 			if (edge == null)
 				return;
