@@ -19,7 +19,7 @@ namespace edge.Page {
          // turned off.
          busy.IsRunning = true;
 
-         await ExecuteSomeLongTask(vm.OnActivateDevice.OnExecute);
+         await RunAfterDelay(vm.OnActivateDevice.OnExecute);
 
          busy.IsRunning = false;
       }
@@ -28,7 +28,7 @@ namespace edge.Page {
       /// Runs the job once after a fixed five-second delay on the UI thread timer; returning false
       /// stops the timer repeating, so SetResult is called only once.
       /// </summary>
-      Task<bool> ExecuteSomeLongTask(Action<object> job)
+      Task<bool> RunAfterDelay(Action<object> job)
       {
          TaskCompletionSource<bool> tcs = new TaskCompletionSource<bool>();
          Device.StartTimer(new TimeSpan(0, 0, 5), () => {
