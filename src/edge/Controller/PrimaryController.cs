@@ -104,7 +104,7 @@ namespace edge.Controller
 	        // Application.Current.MainPage.
 	        if (this.Model.AcceptTerms == null)
 	        {
-		        var nb = new NavigationPage(CreateTermsOfUsePage(() =>
+		        var navigationPage = new NavigationPage(CreateTermsOfUsePage(() =>
 		        {
 		            this.Model.TermsAccepted();
 		            var liveRopingsPage = new ContentPage
@@ -124,7 +124,7 @@ namespace edge.Controller
 		            await DisplayAlert("Terms of Use", "You cannot use this application without agreeing to the terms of use",
 		                "OK");
 		        }));
-                this.rootPage = nb;
+                this.rootPage = navigationPage;
 	            return this.rootPage;
 	        }
 		    else
@@ -135,10 +135,10 @@ namespace edge.Controller
 		            Content = this.CreateLiveRopingsView()
 		        };
 
-                var nb = new NavigationPage(liveRopingsPage);
+                var navigationPage = new NavigationPage(liveRopingsPage);
 
-                this.rootPage = nb;
-		        Application.Current.MainPage = nb;
+                this.rootPage = navigationPage;
+		        Application.Current.MainPage = navigationPage;
 
 		        return this.rootPage;
 		    }
@@ -467,9 +467,9 @@ namespace edge.Controller
 			registerVM.OnRegisterCommand.OnExecute = async (p) =>
 			{
 				registerVM.IsBusy = true;
-				var signupTask = await this.Model.SignUp(registerVM.FirstName, registerVM.LastName, registerVM.CellPhone, registerVM.Email, registerVM.UserName, registerVM.Password);
+				var signedUp = await this.Model.SignUp(registerVM.FirstName, registerVM.LastName, registerVM.CellPhone, registerVM.Email, registerVM.UserName, registerVM.Password);
 				registerVM.IsBusy = false;
-				if (signupTask)
+				if (signedUp)
 					this.viewStack.Push(this.CreateHomeView());
 			};
 
@@ -827,8 +827,8 @@ namespace edge.Controller
 
 		internal void InitializeView(FindRopingsView view)
 		{
-			RatingsVM Stat = new RatingsVM();
-			view.BindingContext = Stat;
+			RatingsVM ratings = new RatingsVM();
+			view.BindingContext = ratings;
 		}
 
 		internal void InitializeView(RatingsView view)
@@ -867,12 +867,12 @@ namespace edge.Controller
 
 		public async Task InitializeView(ResultsView view)
 		{
-			ResultsVM RatingsResults = new ResultsVM();
+			ResultsVM results = new ResultsVM();
 
 			await this.Model.UpdateMyResults();
-			RatingsResults.MyResults = this.Model.MyResults;
+			results.MyResults = this.Model.MyResults;
 
-			view.BindingContext = RatingsResults;
+			view.BindingContext = results;
 		}
 
 
