@@ -195,7 +195,7 @@ namespace edge
                 {
                     if (roundSteersChased[i] > 0)
                     {
-                        vals.Add(((double)(roundSteersCaught[i])) / ((double)roundSteersChased[i]) * 100d);
+                        vals.Add((double)roundSteersCaught[i] / roundSteersChased[i] * 100d);
                     }
                     else
                     {
@@ -245,7 +245,7 @@ namespace edge
                 {
                     if (roundSteersCaught[i] > 0)
                     {
-                        vals.Add((double)roundTotalTime[i] / roundSteersCaught[i]);
+                        vals.Add(roundTotalTime[i] / roundSteersCaught[i]);
                     }
                     else
                     {
@@ -267,7 +267,7 @@ namespace edge
                 double caught = 0;
                 for (int i = 0; i < roundSteersCaught.Length; i++)
                 {
-                    total += (double)roundTotalTime[i];
+                    total += roundTotalTime[i];
                     caught += roundSteersCaught[i];
                 }
                 if (caught > 0)
@@ -340,7 +340,7 @@ namespace edge
                 {
                     if (roundSteersChased[i] > 0)
                     {
-                        vals.Add(((double)(roundSteersCaught[i])) / ((double)roundSteersChased[i]) * 100d);
+                        vals.Add((double)roundSteersCaught[i] / roundSteersChased[i] * 100d);
                     }
                     else
                     {
@@ -383,7 +383,7 @@ namespace edge
                 {
                     if (roundSteersCaught[i] > 0)
                     {
-                        vals.Add((double)roundTotalTime[i] / roundSteersCaught[i]);
+                        vals.Add(roundTotalTime[i] / roundSteersCaught[i]);
                     }
                     else
                     {
@@ -404,7 +404,7 @@ namespace edge
                 // long.
                 for (int i = 0; i < roundTotalTime.Length; i++)
                 {
-                    total += (double)roundTotalTime[i];
+                    total += roundTotalTime[i];
                     caught += roundSteersCaught[i];
                 }
                 if (caught > 0)
