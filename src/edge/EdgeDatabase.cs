@@ -182,28 +182,28 @@ namespace edge
             // Each seed row is inserted only if absent, keeping Retrieved flags already set. IDs
             // 1–4 must match the Actions values passed to AddCowboyAction.
             CowboyActions act = null;
-            if (conn.Find<CowboyActions>(1) == null)
+            if (conn.Find<CowboyActions>((int)Actions.ActivateDevice) == null)
             {
 
-                act = new CowboyActions() { ID = 1, Description = "Activate device", Retrieved = false, Name = "ActivateDevice" };
+                act = new CowboyActions() { ID = (int)Actions.ActivateDevice, Description = "Activate device", Retrieved = false, Name = "ActivateDevice" };
                 conn.InsertOrReplace(act);
             }
 
-            if (conn.Find<CowboyActions>(2) == null)
+            if (conn.Find<CowboyActions>((int)Actions.CreateProfile) == null)
             {
-                act = new CowboyActions() { ID = 2, Description = "Create profile", Retrieved = false, Name = "CreateProfile" };
+                act = new CowboyActions() { ID = (int)Actions.CreateProfile, Description = "Create profile", Retrieved = false, Name = "CreateProfile" };
                 conn.InsertOrReplace(act);
             }
 
-            if (conn.Find<CowboyActions>(3) == null)
+            if (conn.Find<CowboyActions>((int)Actions.FindRopings) == null)
             {
-                act = new CowboyActions() { ID = 3, Description = "Find ropings", Retrieved = false, Name = "FindRopings" };
+                act = new CowboyActions() { ID = (int)Actions.FindRopings, Description = "Find ropings", Retrieved = false, Name = "FindRopings" };
                 conn.InsertOrReplace(act);
             }
 
-            if (conn.Find<CowboyActions>(4) == null)
+            if (conn.Find<CowboyActions>((int)Actions.AcceptTerms) == null)
             {
-                act = new CowboyActions() { ID = 4, Description = "Accept terms of use", Retrieved = false, Name = "AcceptTerms" };
+                act = new CowboyActions() { ID = (int)Actions.AcceptTerms, Description = "Accept terms of use", Retrieved = false, Name = "AcceptTerms" };
                 conn.InsertOrReplace(act);
             }
 
