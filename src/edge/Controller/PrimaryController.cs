@@ -22,8 +22,8 @@ namespace edge.Controller
 		public PrimaryModel Model { get; private set; }
 		ViewStack viewStack;
 
-		// This is a convenience function that produces a page containing a background image from the resources decalared in 
-		// imagepath.cs and an embedded view. The page is returned.
+		// This is a convenience function that produces a page containing a background image from the resources declared in
+		// ImagePathResources and an embedded view. The page is returned.
 		internal System.Func<string, ContentView, ContentPage> createPage;
 
 		// The master page of the application
