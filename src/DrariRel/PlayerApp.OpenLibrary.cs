@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Automation;
 using System.Windows.Controls;
 using System.Windows.Media;
-using WpfGrid = System.Windows.Controls.Grid;
 
 namespace DrariRel {
     public sealed partial class PlayerApp {
@@ -40,7 +39,7 @@ namespace DrariRel {
         /// async void, so errors here are not observed by any caller; a cancelled token or missing
         /// image leaves the placeholder visible.
         /// </summary>
-        async void ShowArtwork(WpfGrid host,FrameworkElement placeholder,Entry entry,CancellationToken token){var artwork=await ArtworkCache.GetAsync(entry.Artwork,token);if(artwork==null||token.IsCancellationRequested)return;placeholder.Visibility=Visibility.Collapsed;var picture=new Image{FlowDirection=FlowDirection.LeftToRight,Source=artwork,Stretch=entry.Kind=="live"?Stretch.Uniform:Stretch.UniformToFill,IsHitTestVisible=false};host.Children.Add(picture);}
+        async void ShowArtwork(Grid host,FrameworkElement placeholder,Entry entry,CancellationToken token){var artwork=await ArtworkCache.GetAsync(entry.Artwork,token);if(artwork==null||token.IsCancellationRequested)return;placeholder.Visibility=Visibility.Collapsed;var picture=new Image{FlowDirection=FlowDirection.LeftToRight,Source=artwork,Stretch=entry.Kind=="live"?Stretch.Uniform:Stretch.UniformToFill,IsHitTestVisible=false};host.Children.Add(picture);}
         async void LoadMovieDuration(TextBlock label,Entry entry,CancellationToken token){
 			var source=client;if(source==null)return;bool held=false;
             // held records whether the semaphore was actually acquired; if WaitAsync is cancelled,

@@ -15,10 +15,6 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using System.Windows.Forms.Integration;
 using Microsoft.Win32;
-using TaskDialog = System.Windows.MessageBox;
-using TaskDialogStandardButtons = System.Windows.MessageBoxButton;
-using TaskDialogStandardIcon = System.Windows.MessageBoxImage;
-using TaskDialogResult = System.Windows.MessageBoxResult;
 
 namespace DrariRel {
   public sealed partial class PlayerApp {
