@@ -16,7 +16,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using System.Windows.Interop;
 using System.Globalization;
-using WF = System.Windows.Forms;
 
 namespace DrariRel
 {

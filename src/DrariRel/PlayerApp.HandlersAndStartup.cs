@@ -10,7 +10,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Forms = System.Windows.Forms;
 
 namespace DrariRel
 {

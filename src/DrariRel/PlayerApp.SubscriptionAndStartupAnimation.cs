@@ -19,7 +19,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Windows.Shapes;
-using WinForms = System.Windows.Forms;
 
 public sealed partial class PlayerApp {
 

@@ -10,7 +10,6 @@ using System.Windows.Automation;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using WinForms = System.Windows.Forms;
 
 namespace DrariRel
 {
