@@ -1,4 +1,3 @@
-#pragma warning disable CS0169, CS0219
 using System;
 using System.Collections.Generic;
 using System.Globalization;
