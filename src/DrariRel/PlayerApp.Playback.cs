@@ -203,13 +203,13 @@ namespace DrariRel
             var slot = mainSlot;
             if (slot == null || slot.Engine == null) return;
             var engine = slot.Engine;
-            if (engine.State == 3)
+            if (engine.State == PlaybackState.Playing)
             {
                 if (engine.CanPause) engine.Pause(true);
                 else status.Text = UiText.Get("This live stream does not support pausing.");
             }
-            else if (engine.State == 4) engine.Pause(false);
-            else if (engine.State != 1 && engine.State != 2)
+            else if (engine.State == PlaybackState.Paused) engine.Pause(false);
+            else if (engine.State != PlaybackState.Opening && engine.State != PlaybackState.Buffering)
                 await PlaySlot(slot, slot.Entry);
         }
 

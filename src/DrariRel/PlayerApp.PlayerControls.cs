@@ -30,7 +30,7 @@ namespace DrariRel {
     /// The finally block clears the opening flag and recomputes the loading state, even if building
     /// the player throws.
     /// </summary>
-    private async Task ShowPlayer(Entry entry){await Prepare("player");playerOpening=true;UpdatePlayerLoading(true);try{await Play(entry,false);}finally{playerOpening=false;UpdatePlayerLoading(mainSlot!=null&&mainSlot.Engine!=null&&(mainSlot.Engine.State==1||mainSlot.Engine.State==2));}}
+    private async Task ShowPlayer(Entry entry){await Prepare("player");playerOpening=true;UpdatePlayerLoading(true);try{await Play(entry,false);}finally{playerOpening=false;UpdatePlayerLoading(mainSlot!=null&&mainSlot.Engine!=null&&(mainSlot.Engine.State==PlaybackState.Opening||mainSlot.Engine.State==PlaybackState.Buffering));}}
     /// <summary>
     /// Maps the pointer to the 0–1000 slider range and previews the matching time in the clock
     /// without seeking.
@@ -98,15 +98,15 @@ namespace DrariRel {
         var e=slot.Engine;if(e==null)continue;
         // Whole seconds by integer division. For example, 125900 ms gives 125.
         if(slot.Entry!=null&&slot.Entry.Kind!="live"&&e.Length>0)slot.Entry.DurationSeconds=e.Length/1000;
-        int state=e.State;if(state==3||state==4){if(!slot.RestartFromBeginning)slot.WasPlaying=true;}
+        int state=e.State;if(state==PlaybackState.Playing||state==PlaybackState.Paused){if(!slot.RestartFromBeginning)slot.WasPlaying=true;}
         if(e.Length>0)slot.Duration=e.Length;
         // Completion is recorded once per slot, and only if the slot actually played.
-        if(state==6&&slot.WasPlaying&&!slot.CompletionRecorded){saved.Remember(slot.Entry,Math.Max(0,e.Length),e.Length,true);slot.CompletionRecorded=true;SaveState();}
+        if(state==PlaybackState.Ended&&slot.WasPlaying&&!slot.CompletionRecorded){saved.Remember(slot.Entry,Math.Max(0,e.Length),e.Length,true);slot.CompletionRecorded=true;SaveState();}
         // A pending resume is applied only once the engine is seekable and longer than the resume
         // point, then cleared so it runs once.
         if(slot.PendingResume>0&&e.Seekable&&e.Length>slot.PendingResume){e.Time=slot.PendingResume;slot.PendingResume=0;}
-        if(slot.Status!=null)slot.Status.Text=slot.Entry==null?UiText.Get("Choose a channel"):slot.Entry.Name+(state==7?UiText.Get(" · Unavailable"):(state==1||state==2)?UiText.Get(" · Loading"):"");
-        if(slot.PauseButton!=null)Icons.Set(slot.PauseButton,state==3?"pause":"play",UiText.Get(state==3?"Pause":"Play"));
+        if(slot.Status!=null)slot.Status.Text=slot.Entry==null?UiText.Get("Choose a channel"):slot.Entry.Name+(state==PlaybackState.Error?UiText.Get(" · Unavailable"):(state==PlaybackState.Opening||state==PlaybackState.Buffering)?UiText.Get(" · Loading"):"");
+        if(slot.PauseButton!=null)Icons.Set(slot.PauseButton,state==PlaybackState.Playing?"pause":"play",UiText.Get(state==PlaybackState.Playing?"Pause":"Play"));
         if(slot==mainSlot&&seek!=null)
         {
           bool seekable=!slot.RestartFromBeginning&&e.Seekable&&e.Length>0;seek.IsEnabled=seekable;seekBack.IsEnabled=seekable;seekForward.IsEnabled=seekable;
@@ -121,14 +121,14 @@ namespace DrariRel {
           // engine's.
           clock.Text=slot.RestartFromBeginning?"00:00":Format(dragging||pendingSeek>=0?Timeline.Time((double)seek.Value/seek.Maximum,e.Length):e.Length>0?Math.Min(e.Time,e.Length):e.Time);
           nowTitle.Text=slot.Entry.Kind=="live"?UiText.Get("LIVE"):(slot.Duration>0?Format(slot.Duration):"--:--");
-          bool playing=state==3&&!slot.RestartFromBeginning;Icons.Set(playPause,playing?"pause":"play",UiText.Get(playing?"Pause (Space)":"Play (Space)"));
-          UpdatePlayerLoading(playerOpening||slot.Starting||state==1||state==2);
-          if(state==7)status.Text=UiText.Get("This stream could not be played. Check the provider, format and connection limit, then press Play to retry.");
-          else if(state==6){status.Text="";if(!busy&&slot.WasPlaying)OfferNextEpisode();}else status.Text="";
+          bool playing=state==PlaybackState.Playing&&!slot.RestartFromBeginning;Icons.Set(playPause,playing?"pause":"play",UiText.Get(playing?"Pause (Space)":"Play (Space)"));
+          UpdatePlayerLoading(playerOpening||slot.Starting||state==PlaybackState.Opening||state==PlaybackState.Buffering);
+          if(state==PlaybackState.Error)status.Text=UiText.Get("This stream could not be played. Check the provider, format and connection limit, then press Play to retry.");
+          else if(state==PlaybackState.Ended){status.Text="";if(!busy&&slot.WasPlaying)OfferNextEpisode();}else status.Text="";
           status.ToolTip=status.Text;status.Visibility=fullscreen?Visibility.Collapsed:(string.IsNullOrEmpty(status.Text)?Visibility.Hidden:Visibility.Visible);
         }
         // Saves positions periodically during playback so a crash loses at most 15 ticks.
-        if(ticks%15==0&&(state==3||state==4))SavePosition(slot);
+        if(ticks%15==0&&(state==PlaybackState.Playing||state==PlaybackState.Paused))SavePosition(slot);
       }
       if(ticks%45==0&&slots.Count>0)SaveState();
     }

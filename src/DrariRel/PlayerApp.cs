@@ -115,9 +115,9 @@ namespace DrariRel {
             fullscreenLoading.Visibility = Wpf.Visibility.Collapsed;
             overlayRoot.Children.Add(fullscreenLoading);
             // The loading indicator starts in step with the player, showing while media is opening
-            // or the engine is in state 1 or 2.
+            // or the engine is opening or buffering.
             UpdatePlayerLoading(playerOpening
-                || mainSlot.Engine != null && (mainSlot.Engine.State == 1 || mainSlot.Engine.State == 2));
+                || mainSlot.Engine != null && (mainSlot.Engine.State == PlaybackState.Opening || mainSlot.Engine.State == PlaybackState.Buffering));
             fullscreenOverlay.Content = overlayRoot;
             fullscreenOverlay.PreviewKeyDown += Keys;
             fullscreenOverlay.MouseMove += (sender, e) => {

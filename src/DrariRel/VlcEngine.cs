@@ -19,7 +19,7 @@ namespace DrariRel
         private readonly int bufferMs;
         private int volume = 100, boost = 100;
         // LibVLC 3 reports a failed open as an error, then as ended once the input dies: the
-        // error is kept until the next Play or Stop so callers see state 7.
+        // error is kept until the next Play or Stop so callers see PlaybackState.Error.
         private volatile bool failed;
 
         public VlcEngine(LibVLC runtime, IntPtr hwnd, int bufferMs)
