@@ -143,7 +143,7 @@ namespace DrariRel
         async Task PlaySlot(VideoSlot slot, Entry entry)
         {
             // Only the main slot owns the episode offer, so other slots leave it as it is.
-            if ((object)slot == (object)mainSlot) ResetEpisodeOffer();
+            if (slot == mainSlot) ResetEpisodeOffer();
             if (entry.Kind == "local" && !File.Exists(entry.Id)) throw new PlayerException(UiText.Get("This local file has moved or is no longer available."));
             // A downloaded copy wins over the stream, so a downloaded title plays without a
             // subscription client.
@@ -162,7 +162,7 @@ namespace DrariRel
             slot.WasPlaying = false;
             slot.CompletionRecorded = false;
             slot.Starting = true;
-            if ((object)slot == (object)mainSlot)
+            if (slot == mainSlot)
             {
                 playerOpening = true;
                 UpdatePlayerLoading(true);
@@ -194,7 +194,7 @@ namespace DrariRel
                 // The finally block clears these flags even when Play throws or the request is
                 // cancelled, so the slot never stays marked as starting.
                 slot.Starting = false;
-                if ((object)slot == (object)mainSlot) playerOpening = false;
+                if (slot == mainSlot) playerOpening = false;
             }
         }
 

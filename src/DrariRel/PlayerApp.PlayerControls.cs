@@ -119,7 +119,7 @@ namespace DrariRel {
           if(!dragging&&pendingSeek<0){tickUpdating=true;seek.Value=seekable?Math.Max(0,Math.Min(1000,1000.0*e.Time/e.Length)):0;tickUpdating=false;}
           // While dragging or waiting on a seek, the clock shows the slider's time rather than the
           // engine's.
-          clock.Text=slot.RestartFromBeginning?"00:00":Format(dragging||pendingSeek>=0?Timeline.Time((double)seek.Value/seek.Maximum,e.Length):e.Length>0?Math.Min(e.Time,e.Length):e.Time);
+          clock.Text=slot.RestartFromBeginning?"00:00":Format(dragging||pendingSeek>=0?Timeline.Time(seek.Value/seek.Maximum,e.Length):e.Length>0?Math.Min(e.Time,e.Length):e.Time);
           nowTitle.Text=slot.Entry.Kind=="live"?UiText.Get("LIVE"):(slot.Duration>0?Format(slot.Duration):"--:--");
           bool playing=state==PlaybackState.Playing&&!slot.RestartFromBeginning;Icons.Set(playPause,playing?"pause":"play",UiText.Get(playing?"Pause (Space)":"Play (Space)"));
           UpdatePlayerLoading(playerOpening||slot.Starting||state==PlaybackState.Opening||state==PlaybackState.Buffering);
