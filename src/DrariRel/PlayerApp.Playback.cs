@@ -135,8 +135,7 @@ namespace DrariRel
             RefreshEpisodeNavigation(entry);
             // The token is read only after the awaits above, so a request cancelled meanwhile
             // stops here before any media is opened.
-            var episodeToken = request.Token;
-            episodeToken.ThrowIfCancellationRequested();
+            request.Token.ThrowIfCancellationRequested();
             await PlaySlot(mainSlot, entry);
         }
 
@@ -174,8 +173,7 @@ namespace DrariRel
                     // The handle is read here on the UI thread; only the engine construction moves
                     // to the background.
                     var handle = slot.Surface.Handle;
-                    var created = await Task.Run(() => new VlcEngine(runtime, handle, saved.BufferMs));
-                    slot.Engine = created;
+                    slot.Engine = await Task.Run(() => new VlcEngine(runtime, handle, saved.BufferMs));
                 }
                 // Creating the engine can take a while, so cancellation is checked again before
                 // anything is played.
