@@ -73,8 +73,8 @@ namespace DrariRel
         private Task NavigateContinue() { return Navigate("continue"); }
         private Task UseEnglish() { return ChangeLanguage("en"); }
         private Task UseArabic() { return ChangeLanguage("ar"); }
-        private Task ShowActivation2() { ShowActivation(2, true); return Task.FromResult(0); }
-        private Task ShowActivation4() { ShowActivation(4, true); return Task.FromResult(0); }
+        private Task ShowSubscriptionCenter() { ShowActivation(2, true); return Task.FromResult(0); }
+        private Task ShowReferralCenter() { ShowActivation(4, true); return Task.FromResult(0); }
         private void PreferenceDragCompleted(object sender, System.Windows.Controls.Primitives.DragCompletedEventArgs e) { PreferenceChanged(); }
 
         public void Startup(string[] args)
