@@ -180,7 +180,7 @@ if(target!=null){
 }
 actions.Children.Add(Button(A("Close","إغلاق"),CloseWorkInformation,false));
 content.Children.Add(actions);
-if(fullscreen){informationSurface.Background=Brushes.Black;informationOverlay.Background=Brushes.Black;mainSlot.Host.Visibility=Visibility.Collapsed;}procedure.Visibility=Visibility.Collapsed;informationScroll.Content=content;informationScroll.VerticalAlignment=VerticalAlignment.Top;informationScroll.Padding=new Thickness(0,0,0,0);RefreshInformationContentLayout();informationOverlay.Visibility=Visibility.Visible;
+if(fullscreen){informationSurface.Background=Brushes.Black;informationOverlay.Background=Brushes.Black;mainSlot.Host.Visibility=Visibility.Collapsed;}informationLoading.Visibility=Visibility.Collapsed;informationScroll.Content=content;informationScroll.VerticalAlignment=VerticalAlignment.Top;informationScroll.Padding=new Thickness(0,0,0,0);RefreshInformationContentLayout();informationOverlay.Visibility=Visibility.Visible;
 if(single)actions.Children[0].Focus();
 else if(entry.Key==target.Key&&entry.Group==target.Group&&entry.Kind==target.Kind&&episodeSequence!=null&&episodeSequence.Last!=null)choices.Children.OfType<StackPanel>().SelectMany(panel=>panel.Children.OfType<Button>()).FirstOrDefault(button=>button.Content.ToString()==SeasonLabel(Math.Max(episodeSequence.Last.SeasonNumber,1),episodeSequence.Last.Group))?.Focus();
 else content.Children.OfType<StackPanel>().Where(panel=>panel!=content).SelectMany(panel=>panel.Children.OfType<Button>()).FirstOrDefault()?.Focus();
