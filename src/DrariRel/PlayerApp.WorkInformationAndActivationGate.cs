@@ -100,12 +100,12 @@ await EnrichSeriesAsync(entry);
 var thumb=entry.Thumb;
 if(string.IsNullOrEmpty(thumb))thumb=entry.Artwork;
 var meta=new List<string>();
-var rating=StarRatingElement(entry.Rating);
+var rating=StarRating(entry.Rating);
 if(rating!=null)meta.Add(rating);
 if(0<=entry.ReleaseYear&&entry.ReleaseYear<=99)meta.Add((2000+entry.ReleaseYear).ToString());
 var length=DurationLabel(entry);if(length.Length>0)meta.Add(length);
 var synopsis=entry.Plot.Length==0?A("No description is available for this work.","لا يتوفر وصف لهذا العمل."):L(entry.Plot);
-Section(A("Series information","معلومات المسلسل"),LocalizedName(entry),string.IsNullOrEmpty(thumb)?null:thumb,synopsis,meta);return;
+ShowEpisodeInformation(A("Series information","معلومات المسلسل"),LocalizedName(entry),string.IsNullOrEmpty(thumb)?null:thumb,synopsis,meta);return;
 }
 var entries=new List<Entry>();entries.Add(null);
 await LoadSeriesHierarchyAsync(entry,entries);
@@ -124,14 +124,14 @@ string description=string.IsNullOrWhiteSpace(target==null?"":target.Plot)?A("No 
 bool single=selected!=null;
 var content=new StackPanel{HorizontalAlignment=HorizontalAlignment.Center,VerticalAlignment=VerticalAlignment.Center,FlowDirection=Window.FlowDirection,Width=Math.Min(1180,Math.Max(560,Window.ActualWidth-48))};
 var hero=new Grid{Height=260,Margin=new Thickness(0,0,0,22)};hero.ColumnDefinitions.Add(new ColumnDefinition{Width=new GridLength(230)});hero.ColumnDefinitions.Add(new ColumnDefinition{Width=new GridLength(18)});hero.ColumnDefinitions.Add(new ColumnDefinition{Width=new GridLength(1,GridUnitType.Star)});
-var poster=EntryPosterVisual(thumbSource,null,9);IsPoster(poster);poster.Width=230;poster.Height=260;content.DataContext=target;content.SetValue(System.Windows.Automation.AutomationProperties.NameProperty,LocalizedName(target));
+var poster=EntryPosterVisual(thumbSource,null,9);NameAsPoster(poster);poster.Width=230;poster.Height=260;content.DataContext=target;content.SetValue(System.Windows.Automation.AutomationProperties.NameProperty,LocalizedName(target));
 hero.Children.Add(poster);
 var summary=new StackPanel{VerticalAlignment=VerticalAlignment.Center};Grid.SetColumn(summary,2);
 summary.Children.Add(Text(LocalizedName(target),23,"#EEF2F8"));
 var badges=new List<Border>();
 var duration=DurationLabel(entry);if(duration.Length>0)badges.Add(LibraryBadge(duration,"3A4458DD","DDE4EF"));
 // Rating, release date and genre come from the provider's information.
-if(entry.Information!=null)foreach(var fact in new[]{StarRatingElement(entry.Information.Rating),entry.Information.ReleaseDate,entry.Information.Genre})if(!string.IsNullOrWhiteSpace(fact))badges.Add(LibraryBadge(fact,"3A4458DD","DDE4EF"));
+if(entry.Information!=null)foreach(var fact in new[]{StarRating(entry.Information.Rating),entry.Information.ReleaseDate,entry.Information.Genre})if(!string.IsNullOrWhiteSpace(fact))badges.Add(LibraryBadge(fact,"3A4458DD","DDE4EF"));
 // Badges are laid out in horizontal rows of at most three.
 for(int i=0;i<badges.Count;i+=3){var row=new StackPanel{Orientation=Orientation.Horizontal};for(int j=i;j<Math.Min(i+3,badges.Count);j++)row.Children.Add(badges[j]);summary.Children.Add(row);}
 hero.Children.Add(summary);content.Children.Add(hero);AddInformationSection(content,A("Description","الوصف"),description,false,null,null);
