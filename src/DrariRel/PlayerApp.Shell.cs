@@ -24,7 +24,7 @@ namespace DrariRel
         const string BrandName = "Edge";
         const int PageSize = 12;
         // The badge starts at this scale and grows by 0.2 to full size as it fades in.
-        const double StartupBadgeSeconds = .8;
+        const double StartupBadgeStartScale = .8;
         static readonly GridLength Auto = GridLength.Auto, Star = new GridLength(1, GridUnitType.Star);
 
         public Window Window { get; private set; }

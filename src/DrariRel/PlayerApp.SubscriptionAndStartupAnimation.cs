@@ -290,7 +290,7 @@ public sealed partial class PlayerApp {
         var ink=Brush("#008664"); ink.Freeze();
         startupWord=new HandwrittenWord(ink);
         art.Children.Add(startupWord);
-        startupBadgeScale=new ScaleTransform(StartupBadgeSeconds,StartupBadgeSeconds,35,35);
+        startupBadgeScale=new ScaleTransform(StartupBadgeStartScale,StartupBadgeStartScale,35,35);
         startupBadge=new Canvas{Width=70,Height=70,Opacity=0,RenderTransform=startupBadgeScale};
         startupBadge.Children.Add(new Ellipse{Width=64,Height=64,Stroke=ink,StrokeThickness=5.6,Margin=new Thickness(3)});
         startupBadge.Children.Add(new System.Windows.Shapes.Path{Data=System.Windows.Media.Geometry.Parse("M24,19 L53,35 L24,51 Z"),Fill=ink,Stroke=ink,StrokeThickness=2,StrokeLineJoin=PenLineJoin.Round});
@@ -343,7 +343,7 @@ public sealed partial class PlayerApp {
         // The badge fades in over the 0.22 s after drawing ends.
         var badgeT=Math.Max(0,Math.Min(1,(elapsed-total)/.22));
         startupBadge.Opacity=badgeT;
-        var scale=StartupBadgeSeconds+.2*(1-Math.Pow(1-badgeT,3));
+        var scale=StartupBadgeStartScale+.2*(1-Math.Pow(1-badgeT,3));
         // The pulse runs from 0.28 s to 0.54 s after drawing, briefly shrinking the badge to 0.86
         // at its midpoint.
         var pulse=(elapsed-total-.28)/.26;
@@ -364,7 +364,7 @@ public sealed partial class PlayerApp {
         } else startupRipple.Opacity=0;
         // The intro completes with true only here. Cancelling completes it with false, and
         // TrySetResult lets whichever comes first win.
-        if(elapsed>=total+StartupBadgeSeconds+1) { StopStartupRendering(); startupIntro.TrySetResult(true); }
+        if(elapsed>=total+1.8) { StopStartupRendering(); startupIntro.TrySetResult(true); }
     }
 
     private void StopStartupRendering(){
