@@ -22,7 +22,7 @@ namespace DrariRel
             if (reallyClose) return;
             // The first close request is always cancelled so the async cleanup can run. When it is
             // done, reallyClose is set and Close is called again, and that second call passes
-            // through at line 34.
+            // through the reallyClose check above.
             e.Cancel = true;
             // Repeated close requests during cleanup are cancelled as well but start no second
             // cleanup.
